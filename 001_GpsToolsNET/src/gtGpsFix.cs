@@ -1,0 +1,276 @@
+using System;
+
+namespace GpsToolsNET
+{
+    class gtGpsFix:gtObject
+    {
+        private double m_UTC;
+        private int m_FixType;
+        private gtPosition m_pPosition;
+        private gtDateTime m_pDate;
+
+
+        public gtGpsFix(gtNmeaSentence p_sentence, short datum_inx, gtPosition last_pos,gtDateTime last_date)
+        {
+            bool done = false; try { 
+            m_FixType = 0;    
+            m_pDate = null;
+            m_pPosition = null;
+            
+            gtDateTime d, d_b;
+
+            int cmd = p_sentence.GetCmd();
+            switch (cmd)
+            {
+                case 1://RMC
+                    {
+                        gtNmeaRMC a_nmea_rmc = new gtNmeaRMC(p_sentence, datum_inx);
+
+                        m_pPosition = a_nmea_rmc.GetPositionNoCopy();
+                        m_pDate = a_nmea_rmc.GetUTC();
+
+                        if (false == a_nmea_rmc.GetValid())
+                        {
+                            m_FixType = 0;
+                        }
+                        else
+                        {
+                            if (last_pos !=null)
+                            {
+                                m_FixType = 3;
+                                m_pPosition.SetAltitude(last_pos.GetAltitude(1), 1);
+                                m_pPosition.SetAltitude(last_pos.GetAltitude(0), 0);
+                            }
+                            else
+                            {
+                                m_FixType = 2;
+                            }
+                            
+                        }
+                        if (null != a_nmea_rmc && false == Environment.HasShutdownStarted)
+                        {
+                            if (0 == a_nmea_rmc.ReleaseObject())
+                            {
+                                a_nmea_rmc.nn();
+                            }
+                        }
+                    };
+                    break;
+                case 2://GLL
+                    {
+                        gtNmeaGLL a_nmea_gll = new gtNmeaGLL(p_sentence, datum_inx);
+
+                        m_pPosition = a_nmea_gll.GetPositionNoCopy();
+                        d = a_nmea_gll.GetUTC();
+                        
+                        
+                        if (false == a_nmea_gll.GetValid())
+                        {
+                            m_FixType = 0;
+                        }
+                        else
+                        {
+                            if (last_pos != null)
+                            {
+                                m_pPosition.SetAltitude(last_pos.GetAltitude(1), 1);
+                                m_pPosition.SetAltitude(last_pos.GetAltitude(0), 0);
+                                m_FixType = 3;
+                            }
+                            else
+                            {
+                                m_FixType = 2;
+                            }
+                            
+                        }
+                        if (null != last_date)
+                        {
+                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d.GetHour(), d.GetMinute(), d.GetSecond(), d.GetMilisecond());
+                        }
+                        else
+                        {
+                            if (null != d)
+                                d.AddReference();
+
+                            if (null != m_pDate && false == Environment.HasShutdownStarted)
+                            {
+                                if (0 == m_pDate.ReleaseObject())
+                                {
+                                    gtDateTime aa = m_pDate;
+                                    if (null != aa) aa.mu();
+                                }
+                                m_pDate = null;
+                            }
+                            m_pDate = d;
+                        }
+
+                        if (null != d && false == Environment.HasShutdownStarted)
+                        {
+                            if (0 == d.ReleaseObject())
+                            {
+                                d.mu();
+                            }
+                        }
+                        if (null != a_nmea_gll && false == Environment.HasShutdownStarted)
+                        {
+                            if (0 == a_nmea_gll.ReleaseObject())
+                            {
+                                a_nmea_gll.nk();
+                            }
+                        }
+                    }; 
+                   break;
+                case 3://GGA
+                    {
+                        gtNmeaGGA a_nmea_gga = new gtNmeaGGA(p_sentence, datum_inx);
+
+                        m_pPosition = a_nmea_gga.GetPositionNoCopy();
+
+                        d_b = a_nmea_gga.GetUTC();
+                        if (false == a_nmea_gga.GetValid())
+                        {
+                            m_FixType = 0;
+                        }
+                        else
+                        {
+                            m_FixType = 3;
+                        }
+                      
+
+                        if (null != last_date)
+                        {
+                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d_b.GetHour(), d_b.GetMinute(), d_b.GetSecond(), d_b.GetMilisecond());
+                        }
+                        else
+                        {
+                            if (null != d_b)
+                                d_b.AddReference();
+
+                            if (null != m_pDate && false == Environment.HasShutdownStarted)
+                            {
+                                if (0 == m_pDate.ReleaseObject())
+                                {
+                                    gtDateTime aa = m_pDate;
+                                    if (null != aa) aa.mu();
+                                }
+                                m_pDate = null;
+                            }
+                            m_pDate = d_b;
+                        }
+
+                        if (null != d_b && false == Environment.HasShutdownStarted)
+                        {
+                            if (0 == d_b.ReleaseObject())
+                            {
+                                d_b.mu();
+                            }
+                        }
+                        if (null != a_nmea_gga && false == Environment.HasShutdownStarted)
+                        {
+                            if (0 == a_nmea_gga.ReleaseObject())
+                            {
+                                a_nmea_gga.nj();
+                            }
+                        }
+                    };
+                    break;
+                default:
+                    break;
+            }
+            done = true;}finally{if(false == done)mj();}
+
+        }
+
+        public gtGpsFix(gtGpsFix a)
+        {
+            bool done = false; try { 
+            if (0 != a.m_err_num)
+                a.m_clear_err0();
+
+            int n = a.m_FixType;
+            m_FixType = n;
+
+            if (0 != a.m_err_num)
+                a.m_clear_err0();
+
+            gtDateTime src_date = a.m_pDate;
+            if (src_date != null) src_date.AddReference();
+
+            gtDateTime date = a.m_pDate;
+            m_pDate = date;
+
+            if (0 != a.m_err_num)
+                a.m_clear_err0();
+
+            gtPosition src_pos = a.m_pPosition;
+            gtPosition copy_pos;
+
+            if (src_pos != null) copy_pos = src_pos.Copy();
+            else copy_pos = null;
+
+
+            m_pPosition = copy_pos;
+            done = true;}finally{if(false == done)mj();}
+            
+
+        }
+
+        public gtDateTime GetUTC()
+        {
+            if (m_err_num != 0)
+                m_clear_err0();
+
+            gtDateTime date = m_pDate;
+            if (date != null)
+            {
+                date.AddReference();
+            }
+            return (m_pDate);
+        }
+
+        public int GetFixType()
+        {
+            if (m_err_num != 0)
+                m_clear_err0();
+
+            return (this.m_FixType);
+        }
+
+        public gtPosition GetPosition()
+        {
+	        if (m_err_num != 0) 
+                m_clear_err0();
+
+            gtPosition pos = m_pPosition;
+            gtPosition copy_pos;
+            if (pos == null)
+            {
+                copy_pos = null;
+            }
+            else
+            {
+                copy_pos = pos.Copy();
+            }
+            return copy_pos;
+        }
+
+        public gtPosition GetPositionNoCopy()
+        {
+	        if (m_err_num != 0) 
+                m_clear_err0();
+
+            gtPosition pos = m_pPosition;
+            if (pos != null)
+            {
+                pos.AddReference();
+            }
+            return (m_pPosition);
+        }
+
+
+        public void mv()
+        {
+            System.GC.SuppressFinalize(this);
+            Finalize();
+        }
+    }
+}
