@@ -342,7 +342,7 @@ gtMessage msg = null;
 if (!m_ef_stop_ev.WaitTimeout (0)) {
 	/* continue to get pending events */
 	EnterLock ();
-	msg = m_ef_msg_list.Get ();
+	msg = (gtMessage) m_ef_msg_list.Get ();
 	ExitLock ();
 
 	// Blocks with no timeout until a message or a stop arrives.
@@ -360,7 +360,7 @@ if (!m_ef_stop_ev.WaitTimeout (0)) {
 				// in between sets it again and is not lost.
 				ev1.Reset ();
 				EnterLock ();
-				msg = m_ef_msg_list.Get ();
+				msg = (gtMessage) m_ef_msg_list.Get ();
 				ExitLock ();
 			}
 		}

@@ -99,7 +99,7 @@ internal class gtSatellite : gtObject
      * <DESCRIPTION name="gtSatellites">
      * gtSatellites is responsible for groups of satellites.
      */
-internal class gtSatellites : gtObject
+internal partial class gtSatellites : gtObject
 {
 		/** the list of satellites */
 		private gtLinkedList m_list;

@@ -12,6 +12,11 @@ namespace GpsToolsNET
         /// Internal use only.
         /// </summary>
         /// <param name="a"></param>
+        public gtDateTime(int year, int month, int day, int hour, int minute, int second, int millisecond)
+        {
+            m_date_time = new DateTime(year, month, day, hour, minute, second, millisecond);
+        }
+
         internal gtDateTime(DateTime a)
         {
             bool done = false; try { 

@@ -2,7 +2,7 @@ using System;
 
 namespace GpsToolsNET
 {
-    class gtLicense:gtObject
+    partial class gtLicense:gtObject
     {
         public gtLicense()
         {

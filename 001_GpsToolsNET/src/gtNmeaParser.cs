@@ -2,7 +2,7 @@ using System;
 
 namespace GpsToolsNET
 {
-    class gtNmeaParser:gtObject
+    partial class gtNmeaParser:gtObject
     {
         private const int RING_GPS_BUFSZ = 2048;
 

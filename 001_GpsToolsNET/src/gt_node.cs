@@ -5,7 +5,7 @@ namespace GpsToolsNET
     /// <summary>
     /// A doubly linked list node holding one object and its priority.
     /// </summary>
-    internal class gt_node
+    internal class gt_node : gtObject
     {
         public gt_node next;
         public gt_node prev;
