@@ -117,6 +117,14 @@ namespace GpsToolsNET
             m_pLicense = new gtLicense();
         }
 
+        /// <summary>
+        /// Keeps the key for the library's licence check.
+        /// </summary>
+        public String LicenseKey
+        {
+            set { gtLicense.SetKey(value); }
+        }
+
         public void GateLicense(String Email, String Key)
         {
             gtString key_str;

@@ -42,11 +42,6 @@ namespace GpsToolsNET
             m_set_err(1, "Serial ports are not available in this build");
         }
 
-        private bool m_autodetect_gpsgate()
-        {
-            return false;
-        }
-
         private bool m_autodetect_serial()
         {
             return false;
@@ -55,6 +50,13 @@ namespace GpsToolsNET
 
     internal partial class gtLicense
     {
+        private static string m_key;
+
+        public static void SetKey(string key)
+        {
+            m_key = key;
+        }
+
         public bool LicenseKey(string product)
         {
             m_set_err(1, "License key not valid");

@@ -52,7 +52,7 @@ namespace Nokia.RallaLia.Gadget.Business {
             Location location = GetLocation();
             // A missing or unreadable file yields the invalid location, so this returns false
             // rather than throwing.
-            bool result = location.Status == StatusType.VALID;
+            bool result = location.Status == (int)StatusType.ValidData;
             log.Debug("IsPreviousLocationAvailable=" + result);
             return result;
         }

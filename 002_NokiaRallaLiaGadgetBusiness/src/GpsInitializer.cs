@@ -167,9 +167,9 @@ namespace Nokia.RallaLia.Gadget.Business
         {
             bool fixAvailable = false;
             Location location = gpsReader.GetLocation();
-            // Only a 3D fix counts. A null location means no fix.
+            // Only a valid fix counts. A null location means no fix.
             if (location != null
-                && location.Status == LocationStatus.Fix3DPos)
+                && location.Status == (int)StatusType.ValidData)
             {
                 fixAvailable = true;
             }

@@ -60,7 +60,7 @@ namespace Nokia.RallaLia.Gadget.Business
                 this.objParser = new NmeaParser();
                 this.objParser.Parent = null;
                 //Setup for WGS84 readings
-                this.objParser.GpsDatum = Datum.WGS84;
+                this.objParser.GpsDatum = Datum.WGS_84;
                 this.objParser.BaudRate = 0;
                 this.objParser.ComPort = SerialUtil.ParseComPort(dataPortName);
                 this.objParser.NoEvents = true;

@@ -60,12 +60,12 @@ namespace Nokia.RallaLia.Gadget.Business
         }
 
         /// <summary>
-        /// Only a fix with ActiveDataValid status is stored, and only while the persister holds no
+        /// Only a fix with ValidData status is stored, and only while the persister holds no
         /// location, so the first valid fix is kept and later ones never overwrite it.
         /// </summary>
         private void PersistVeryFirstLocation(Location location)
         {
-            if (location.Status == (int)StatusType.ActiveDataValid)
+            if (location.Status == (int)StatusType.ValidData)
             {
                 if (!locationPersister.IsLocationAvailable())
                 {
