@@ -386,7 +386,7 @@ namespace GpsToolsNET
     public delegate void GLL(NmeaGLL p0);
     public delegate void Generic(NmeaSentence p0);
 
-    internal class gtNzmg
+    internal partial class gtNzmg
     {
         /// <summary>
         /// nz_complex is handled as two adjacent doubles: the real part at offset 0 and the
