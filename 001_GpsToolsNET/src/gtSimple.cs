@@ -7,7 +7,7 @@ namespace GpsToolsNET
     /// Reads text lines from the GPS gateway service through a native handle and queues them for
     /// the owner.
     /// </summary>
-    internal class gtSimple : gtObject
+    internal partial class gtSimple : gtObject
     {
         // local variables
         private gtFifoList m_read_list;
