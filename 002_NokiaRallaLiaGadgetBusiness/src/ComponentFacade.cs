@@ -57,6 +57,12 @@ namespace Nokia.RallaLia.Gadget.Business {
         /// <param name="testMode">Flag set to true when in test_mode</param>
         public void Initialize(Boolean testMode) {
             log.Debug("Initialize called for guid=" + instanceId);
+            if (testMode) {
+                // Test mode runs the dependency manager's test initializer, over a stub detector
+                // with valid hardware and empty port names, instead of the real one.
+                dm.ApplicationInitializerTest.Initialize();
+                return;
+            }
             appInitializer.Initialize();
         }
 
