@@ -7,7 +7,7 @@ namespace GpsToolsNET
 /* class gtEngine                                        */
 /*********************************************************/
 
-internal class gtEngine : gtObject
+internal partial class gtEngine : gtObject
 {
 public fpGeneric CallbackGeneric = null;	/* Called for every message */
 public fpGGA CallbackGGA = null;		/* NULL if not enabled */
