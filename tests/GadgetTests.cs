@@ -1,4 +1,5 @@
 using System;
+using GpsToolsNET;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
@@ -94,9 +95,7 @@ namespace GpsTools.Tests
         static void GrantLicence(DependencyManagement dm)
         {
             var reader = (GpsToolsReader)dm.IGPSReader;
-            object parser = typeof(GpsToolsReader).GetField("objParser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
-            object engine = parser.GetType().GetField("m_pEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(parser);
-            engine.GetType().GetField("m_license_valid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(engine, true);
+            GpsReceiver.Licensed((NmeaParser)typeof(GpsToolsReader).GetField("objParser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader));
             reader.StartListening();
         }
 

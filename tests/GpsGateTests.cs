@@ -49,15 +49,7 @@ namespace GpsTools.Tests
         {
             Environment.SetEnvironmentVariable("GPSGATE_PORT", gatePort.ToString());
             var parser = new NmeaParser { ComPort = port, NoEvents = true, GpsDatum = Datum.WGS_84 };
-            object engine = typeof(NmeaParser).GetField("m_pEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(parser);
-            engine.GetType().GetField("m_license_valid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(engine, true);
-            return parser;
-        }
-
-        static void WaitFor(Func<bool> condition, int ms = 10000)
-        {
-            for (int t = 0; t < ms && !condition(); t += 100) Thread.Sleep(100);
-            Assert.True(condition());
+            return GpsReceiver.Licensed(parser);
         }
 
         static void AssertPlayedFix(NmeaParser parser)
@@ -128,12 +120,12 @@ namespace GpsTools.Tests
                 try
                 {
                     parser.PortEnabled = true;
-                    WaitFor(() => parser.GetComStatus().ValidNmea);
+                    GpsReceiver.WaitFor(() => parser.GetComStatus().ValidNmea);
                     Stop(gate);
-                    WaitFor(() => !parser.GetComStatus().ValidNmea);
+                    GpsReceiver.WaitFor(() => !parser.GetComStatus().ValidNmea);
                     Assert.Null(parser.GetGpsFix(1500, 2));
                     gate = Gate(20183);   // the library reconnects
-                    WaitFor(() => parser.GetComStatus().ValidNmea);
+                    GpsReceiver.WaitFor(() => parser.GetComStatus().ValidNmea);
                 }
                 finally { Stop(gate); }
             }

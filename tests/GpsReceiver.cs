@@ -1,7 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using GpsToolsNET;
+using Xunit;
 
 namespace GpsTools.Tests
 {
@@ -26,6 +29,22 @@ namespace GpsTools.Tests
                 $"\"{stubs}/gps-receiver.sh\" COM{port} \"{stubs}/nmea/{nmea}\" {baud}") { UseShellExecute = false });
             for (int i = 0; i < 100 && !File.Exists(link); i++) Thread.Sleep(50);
             if (!File.Exists(link)) throw new InvalidOperationException("the GPS receiver stand-in did not start");
+        }
+
+        /// <summary>
+        /// Tests begin behind the licence check: the engine's cached result is set to valid.
+        /// </summary>
+        public static NmeaParser Licensed(NmeaParser parser)
+        {
+            object engine = typeof(NmeaParser).GetField("m_pEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(parser);
+            engine.GetType().GetField("m_license_valid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(engine, true);
+            return parser;
+        }
+
+        public static void WaitFor(Func<bool> condition, int ms = 10000)
+        {
+            for (int t = 0; t < ms && !condition(); t += 100) Thread.Sleep(100);
+            Assert.True(condition());
         }
 
         public static string Root()

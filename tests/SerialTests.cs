@@ -23,15 +23,7 @@ namespace GpsTools.Tests
         static NmeaParser Parser(short port, int baud = 4800, bool noEvents = true)
         {
             var parser = new NmeaParser { ComPort = port, BaudRate = baud, NoEvents = noEvents, GpsDatum = Datum.WGS_84 };
-            object engine = typeof(NmeaParser).GetField("m_pEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(parser);
-            engine.GetType().GetField("m_license_valid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(engine, true);
-            return parser;
-        }
-
-        static void WaitFor(Func<bool> condition, int ms = 10000)
-        {
-            for (int t = 0; t < ms && !condition(); t += 100) Thread.Sleep(100);
-            Assert.True(condition());
+            return GpsReceiver.Licensed(parser);
         }
 
         [Fact]
@@ -67,9 +59,9 @@ namespace GpsTools.Tests
                 using (new GpsReceiver(23))
                 {
                     parser.PortEnabled = true;
-                    WaitFor(() => parser.GetComStatus().ValidNmea && parser.GetComStatus().ValidFix);
+                    GpsReceiver.WaitFor(() => parser.GetComStatus().ValidNmea && parser.GetComStatus().ValidFix);
                 }
-                WaitFor(() => !parser.GetComStatus().ValidNmea && !parser.GetComStatus().ValidFix);
+                GpsReceiver.WaitFor(() => !parser.GetComStatus().ValidNmea && !parser.GetComStatus().ValidFix);
             }
         }
 
@@ -80,7 +72,7 @@ namespace GpsTools.Tests
             using (var parser = Parser(24, baud: 0))
             {
                 parser.PortEnabled = true;
-                WaitFor(() => parser.GetComStatus().ValidNmea, 20000);
+                GpsReceiver.WaitFor(() => parser.GetComStatus().ValidNmea, 20000);
                 Assert.Equal(9600, parser.GetComStatus().BaudRate);
                 Assert.Equal(24, parser.GetComStatus().ComPort);
                 Assert.NotNull(parser.GetGpsFix(3000, 2));
