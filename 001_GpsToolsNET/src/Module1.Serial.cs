@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO.Ports;
 
 /// <summary>
@@ -8,16 +7,12 @@ using System.IO.Ports;
 /// </summary>
 internal static partial class Module1
 {
-    private static readonly Dictionary<int, SerialPort> m_ports = new Dictionary<int, SerialPort>();
-
     /// <summary>
     /// A handle for the port by name ("COM7"), not yet open, so that it opens with its settings.
     /// </summary>
     public static int CreateCommXP(string name)
     {
-        int handle = System.Threading.Interlocked.Increment(ref gp);
-        lock (m_ports) m_ports[handle] = new SerialPort(name);
-        return handle;
+        return m_handle_add(new SerialPort(name));
     }
 
     /// <summary>
@@ -43,15 +38,13 @@ internal static partial class Module1
     /// </summary>
     public static SerialPort GetCommXP(int handle)
     {
-        SerialPort port;
-        lock (m_ports) m_ports.TryGetValue(handle, out port);
-        return port;
+        return m_handle_get(handle) as SerialPort;
     }
 
     public static void CloseHandleXP(int handle)
     {
         SerialPort port = GetCommXP(handle);
-        lock (m_ports) m_ports.Remove(handle);
+        m_handle_remove(handle);
         if (port != null)
         {
             try { port.Close(); } catch (Exception) { }

@@ -29,17 +29,16 @@ internal static partial class Module1
         public IntPtr str;
     }
 
-    private static readonly Dictionary<int, object> m_gate_handles = new Dictionary<int, object>();
     private static readonly Encoding m_gate_enc = Encoding.GetEncoding(28591);
 
     public static int Error_Create()
     {
-        return m_gate_add(new GateError());
+        return m_handle_add(new GateError());
     }
 
     public static int Simple_Create(int error_handle)
     {
-        return m_gate_add(new Gate { err = m_gate_get(error_handle) as GateError ?? new GateError() });
+        return m_handle_add(new Gate { err = m_handle_get(error_handle) as GateError ?? new GateError() });
     }
 
     /// <summary>
@@ -115,7 +114,7 @@ internal static partial class Module1
     /// </summary>
     public static bool Simple_Read(int handle, int timeout, ref IntPtr data)
     {
-        var g = m_gate_get(handle) as Gate;
+        var g = m_handle_get(handle) as Gate;
         if (g == null) return false;
         int start = Environment.TickCount;
         while (true)
@@ -152,13 +151,13 @@ internal static partial class Module1
 
     public static int Error_ErrNum(int handle)
     {
-        var e = m_gate_get(handle) as GateError;
+        var e = m_handle_get(handle) as GateError;
         return e == null ? 0 : e.num;
     }
 
     public static void Error_ErrDesc(int handle, ref IntPtr desc)
     {
-        var e = m_gate_get(handle) as GateError;
+        var e = m_handle_get(handle) as GateError;
         if (e == null) return;
         lock (e)
         {
@@ -169,24 +168,10 @@ internal static partial class Module1
 
     // private helpers
 
-    private static int m_gate_add(object o)
-    {
-        int h = System.Threading.Interlocked.Increment(ref gp);
-        lock (m_gate_handles) m_gate_handles[h] = o;
-        return h;
-    }
-
-    private static object m_gate_get(int handle)
-    {
-        object o;
-        lock (m_gate_handles) m_gate_handles.TryGetValue(handle, out o);
-        return o;
-    }
-
     // Every call but a read starts by clearing the last error of the connection.
     private static Gate m_gate_begin(int handle)
     {
-        var g = m_gate_get(handle) as Gate;
+        var g = m_handle_get(handle) as Gate;
         if (g != null) m_gate_err(g.err, 0, "");
         return g;
     }

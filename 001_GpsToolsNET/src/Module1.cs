@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 /// <summary>
@@ -16,5 +17,29 @@ internal static partial class Module1
     public static unsafe void delete(void* p)
     {
         if (p != null) Marshal.FreeHGlobal((IntPtr)p);
+    }
+
+    private static readonly Dictionary<int, object> m_handles = new Dictionary<int, object>();
+
+    /// <summary>
+    /// The handle table of the serial and GpsGate calls: a new handle for o, from the counter gp.
+    /// </summary>
+    private static int m_handle_add(object o)
+    {
+        int h = System.Threading.Interlocked.Increment(ref gp);
+        lock (m_handles) m_handles[h] = o;
+        return h;
+    }
+
+    private static object m_handle_get(int handle)
+    {
+        object o;
+        lock (m_handles) m_handles.TryGetValue(handle, out o);
+        return o;
+    }
+
+    private static void m_handle_remove(int handle)
+    {
+        lock (m_handles) m_handles.Remove(handle);
     }
 }
