@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
 using GpsToolsNET;
 using Xunit;
 
@@ -42,6 +45,22 @@ namespace GpsTools.Tests
             Assert.Equal(2, found.Count);
             Assert.Equal(RMC, found[0]);
             Assert.StartsWith("$GPGLL,4916.45,N,12311.12,W,225444,A*", found[1]);
+
+            // A ring filled before it is parsed keeps its newest bytes, at its own size.
+            foreach (int size in new[] { 2048, 512 })
+                Assert.Equal(new[] { GGA }, Parse(size == 2048 ? new gtNmeaParser() : new gtNmeaParser(size), new string('x', size - GGA.Length - 2) + GGA + "\r\n"));
+        }
+
+        [Fact]
+        public void SettingTheAttachedSentenceAgainKeepsIt()
+        {
+            FieldInfo destroyed = typeof(gtObject).GetField("m_destroyed", BindingFlags.NonPublic | BindingFlags.Instance);
+            gtNmeaSentence vtg = Sentence("$GPVTG,054.7,T,034.4,M,005.5,N,010.2,K*48"), gga = Sentence(GGA), rmc = Sentence(RMC),
+                gll = Sentence("$GPGLL,4916.45,N,12311.12,W,225444,A");
+            var v = new gtNmeaVTG(vtg); var g = new gtNmeaGGA(gga, 1); var r = new gtNmeaRMC(rmc, 1); var l = new gtNmeaGLL(gll, 1);
+            foreach (var s in new[] { vtg, gga, rmc, gll }) s.ReleaseObject(); // each part holds the only reference
+            v.SetSentence(vtg); g.SetSentence(gga, 1); r.SetSentence(rmc, 1); l.SetSentence(gll, 1);
+            foreach (var s in new[] { vtg, gga, rmc, gll }) Assert.Equal(0, destroyed.GetValue(s));
         }
 
         [Fact]
@@ -102,6 +121,16 @@ namespace GpsTools.Tests
             Assert.Equal(2.5, q.PDOP, 6);
             Assert.Equal(1.3, q.HDOP, 6);
             Assert.Equal(2.1, q.VDOP, 6);
+            // Built fields keep the NMEA decimal point under a decimal-comma culture.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var built = Sentence("$GPGSA,A,3");
+                new gtQuality(Sentence("$GPGSA,A,3,04,05,,09,12,,,24,,,,,2.5,1.3,2.1*39")).GetSentence(built);
+                Assert.Equal("2.5", built.GetField(15).NETGetString());
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             string gsv1 = "$GPGSV,2,1,08,01,40,083,46,02,17,308,41,12,07,344,39,14,22,228,45*75";
             string gsv2 = "$GPGSV,2,2,08,15,10,100,30,16,05,050,20,17,60,270,40,18,30,180,35*7C";

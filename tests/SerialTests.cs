@@ -111,6 +111,16 @@ namespace GpsTools.Tests
         }
 
         [Fact]
+        public void Events_ToAFormWithoutAWindowHandle_AreDroppedAndTheLockReleased()
+        {
+            var sync = new gtFormSync();
+            sync.Open();
+            sync.SetSyncControl(new Control());
+            sync.Post(new gtObject(), new gtObject(), null);
+            Assert.True(Task.Run(() => sync.Close()).Wait(5000));
+        }
+
+        [Fact]
         public void Events_WithMultiThreading_AndAnInterval()
         {
             var utcs = new List<DateTime>();

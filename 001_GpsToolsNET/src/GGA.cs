@@ -416,11 +416,12 @@ using System.Runtime.InteropServices;
     		// untouched.
     		if (sentence != null && sentence.GetCmd() == (short)NMEA_CMD.NMEA_CMD_GGA)
     		{
-    			// Close releases the previous position, UTC and sentence and resets every field,
-    			// so values missing from the new sentence fall back to defaults instead of keeping
-    			// old data.
-    			Close();
+    			// The reference is taken before Close releases the previous sentence, so the same
+    			// sentence passed in again stays alive. Close releases the previous position, UTC
+    			// and sentence and resets every field, so values missing from the new sentence
+    			// fall back to defaults instead of keeping old data.
     			sentence.AddReference();
+    			Close();
     
     			// Close has already set m_sentence to null unless shutdown has started, so this
     			// release normally does nothing.
@@ -558,6 +559,8 @@ using System.Runtime.InteropServices;
             if(rhs != null)
             {
                 dt = rhs.GetDateTimeNET();
+                // The reference that GetUTC added is released once the time is read.
+                if (!System.Environment.HasShutdownStarted && rhs.ReleaseObject() == 0) rhs.mu();
             }
             else
             {

@@ -43,6 +43,8 @@ using System.Runtime.InteropServices;
                 if(rhs != null)
                 {
                     dt = rhs.GetDateTimeNET();
+                    // The reference that GetUTC added is released once the time is read.
+                    if (!System.Environment.HasShutdownStarted && rhs.ReleaseObject() == 0) rhs.mu();
                 }
                 else
                 {
@@ -297,10 +299,11 @@ internal partial class gtNmeaGLL : gtObject
 			// state unchanged.
 			if (sentence != null && sentence.GetCmd() == (short)NMEA_CMD.NMEA_CMD_GLL)
 			{
-				// Close resets and releases the old data, so fields missing from the new sentence
-				// come back as defaults.
-				this.Close();
+				// The reference is taken before Close releases the old sentence, so the same
+				// sentence passed in again stays alive. Close resets and releases the old data, so
+				// fields missing from the new sentence come back as defaults.
 				sentence.AddReference();
+				this.Close();
 				if (m_sentence != null && System.Environment.HasShutdownStarted == false)
 				{
 					if (m_sentence.ReleaseObject() == 0)

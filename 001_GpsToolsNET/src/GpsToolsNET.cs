@@ -454,7 +454,12 @@ namespace GpsToolsNET
                 gtDateTime retGtPos = m_pGpsFix.GetUTC();
                 m_check_error();
                 if (null != retGtPos)
-                    return retGtPos.GetDateTimeNET();
+                {
+                    DateTime dt = retGtPos.GetDateTimeNET();
+                    // The reference that GetUTC added is released once the time is read.
+                    if (!System.Environment.HasShutdownStarted && retGtPos.ReleaseObject() == 0) retGtPos.mu();
+                    return dt;
+                }
                 else
                     return new DateTime();
             }

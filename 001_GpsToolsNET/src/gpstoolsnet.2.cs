@@ -308,6 +308,8 @@ namespace GpsToolsNET
                 if (t != null)
                 {
                     v = t.GetDateTimeNET();
+                    // The reference that GetUTC added is released once the time is read.
+                    if (!System.Environment.HasShutdownStarted && t.ReleaseObject() == 0) t.mu();
                 }
                 else
                 {
@@ -621,12 +623,12 @@ namespace GpsToolsNET
             // leaves the current state unchanged.
             if ((sentence != null) && (sentence.GetCmd() == 6))
             {
-                // Close resets all fields first, so a field missing from the new sentence reads as
-                // zero or false rather than keeping its old value.
-                Close();
                 // The new sentence gets its reference before the old one is released. This keeps
                 // it alive when the same object is passed in again.
                 sentence.AddReference();
+                // Close resets all fields, so a field missing from the new sentence reads as
+                // zero or false rather than keeping its old value.
+                Close();
                 if ((m_sentence != null) && (!System.Environment.HasShutdownStarted))
                 {
                     if (m_sentence.ReleaseObject() == 0)

@@ -72,8 +72,17 @@ namespace GpsToolsNET
             event_params.Insert(run_param, -1, false);
             m_sync_list.Insert(event_params, -1, false);
             // BeginInvoke is called while the lock is held. The entry is already in the list, so
-            // the handler finds it even if it runs straight away.
-            m_sync_control.BeginInvoke(new EventHandler(m_main_thread));
+            // the handler finds it even if it runs straight away. A control without a window
+            // handle (not yet shown, or disposed) cannot run it: the entry is dropped, like a post
+            // with no sync control, and the lock is still released below.
+            try
+            {
+                m_sync_control.BeginInvoke(new EventHandler(m_main_thread));
+            }
+            catch (InvalidOperationException)
+            {
+                m_sync_list.Remove(event_params.GetHandle());
+            }
             // The local reference to the entry is dropped once the entry is queued.
             if (event_params != null && !Environment.HasShutdownStarted && event_params.ReleaseObject() == 0) event_params.Dispose();
             ExitLock();

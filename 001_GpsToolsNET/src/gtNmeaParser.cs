@@ -4,7 +4,8 @@ namespace GpsToolsNET
 {
     partial class gtNmeaParser:gtObject
     {
-        private const int RING_GPS_BUFSZ = 2048;
+        // The ring's size is the buffer's length: 2048 by default, or the length given.
+        private int RING_GPS_BUFSZ { get { return m_buf.Length; } }
 
         private sbyte[] m_buf;
         private ushort m_buf_end;
@@ -20,7 +21,7 @@ namespace GpsToolsNET
         {
             bool done = false; try { 
             m_checksum_manatory = true;
-            m_buf = new sbyte[RING_GPS_BUFSZ];
+            m_buf = new sbyte[2048];
             Reset();
             done = true;}finally{if(false == done)mj();}
         }
@@ -224,6 +225,8 @@ namespace GpsToolsNET
                     do
                     {
                         b = a.GetChar(i);
+                        // A full ring drops its oldest unread byte, so the end never catches the start.
+                        if ((ushort)(m_buf_end - m_buf_start) >= RING_GPS_BUFSZ - 1) m_buf_start = (ushort)(m_buf_start + 1);
                         m_buf[m_buf_end % RING_GPS_BUFSZ] = b;
                         m_buf_end = (ushort)(m_buf_end + 1);
                         if (b == '\n')
@@ -262,6 +265,8 @@ namespace GpsToolsNET
                     do
                     {
                         b = (sbyte)buf[i];
+                        // A full ring drops its oldest unread byte, so the end never catches the start.
+                        if ((ushort)(m_buf_end - m_buf_start) >= RING_GPS_BUFSZ - 1) m_buf_start = (ushort)(m_buf_start + 1);
                         m_buf[m_buf_end % RING_GPS_BUFSZ] = b;
                         m_buf_end = (ushort)(m_buf_end + 1);
                         if (b == '\n')

@@ -265,8 +265,9 @@ namespace GpsToolsNET
         {
             if (sentence == null) return;
             if (sentence.GetCmd() != nmea_RMC) return;
-            Close();
+            // Referenced before Close releases the old sentence, which may be this same one.
             sentence.AddReference();
+            Close();
             if (m_sentence != null && !Environment.HasShutdownStarted)
             {
                 if (m_sentence.ReleaseObject() == 0) m_sentence.Dispose();

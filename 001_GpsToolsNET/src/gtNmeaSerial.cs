@@ -147,11 +147,14 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0) m_clear_err0();
 
+            // Under the lock, as the worker may destroy the serial object on a timeout.
+            EnterLock();
             if (m_serial_ex != null)
             {
                 if (m_err_num != 0) m_clear_err0();
                 m_serial_ex.SetBaudRate(v);
             }
+            ExitLock();
             // Stored for the next autodetection even when no port is open.
             m_baud_rate = v;
         }
@@ -253,6 +256,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0) m_clear_err0();
 
+            EnterLock();
             if (m_serial_ex != null)
             {
                 var dataObject = new gtDataObject(buf, len);
@@ -261,6 +265,7 @@ namespace GpsToolsNET
                 if (dataObject != null && !Environment.HasShutdownStarted && dataObject.ReleaseObject() == 0)
                     dataObject.Destroy();
             }
+            ExitLock();
         }
 
         public void Flush()
@@ -418,6 +423,8 @@ namespace GpsToolsNET
                     }
                     else if (m_port <= 0 || m_baud_rate == 0)
                     {
+                        // Under the lock, so SetBaudRate and Write never use a destroyed object.
+                        EnterLock();
                         if (m_serial_ex != null && !Environment.HasShutdownStarted)
                         {
                             if (m_serial_ex.ReleaseObject() == 0)
@@ -427,6 +434,7 @@ namespace GpsToolsNET
                             }
                             m_serial_ex = null;
                         }
+                        ExitLock();
 
                         loop = false;
                         result = 2;

@@ -64,12 +64,11 @@ namespace GpsToolsNET {
             }
         }
         /// <summary>
-        /// Forwards to DeleteSubKey, so a key with subkeys is treated the same as a single-key
-        /// delete.
+        /// Deletes the key with all its subkeys.
         /// </summary>
         public unsafe void DeleteSubKeyTree(sbyte* key_name) {
             gtString tmp_1 = new gtString(key_name);
-            DeleteSubKey(tmp_1);
+            DeleteSubKeyTree(tmp_1);
             if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
                 tmp_1.mp();
             }

@@ -25,6 +25,19 @@ namespace GpsToolsNET
             if (m_err_num != 0) m_clear_err0();
             try
             {
+                m_hkey.DeleteSubKey(key_name.NETGetString());
+            }
+            catch (Exception e)
+            {
+                m_set_err(1, e.Message);
+            }
+        }
+
+        public void DeleteSubKeyTree(gtString key_name)
+        {
+            if (m_err_num != 0) m_clear_err0();
+            try
+            {
                 m_hkey.DeleteSubKeyTree(key_name.NETGetString());
             }
             catch (Exception e)

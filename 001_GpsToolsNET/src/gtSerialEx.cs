@@ -72,13 +72,14 @@ namespace GpsToolsNET
                     m_thread.Close();
                 }
 
-                // Read, written and error events and their queues exist only in the polling mode;
-                // with callbacks they stay null.
+                // Read, written, error and status events and their queues exist only in the
+                // polling mode; with callbacks they stay null.
                 if (!m_bUseCallbacks)
                 {
                     m_owner_read_ev.Reset();
                     m_written_ev.Reset();
                     m_error_ev.Reset();
+                    m_status_ev.Reset();
                 }
                 m_owner_write_ev.Reset();
 

@@ -63,10 +63,10 @@ namespace GpsToolsNET
             m_is_opened = false;
             if (m_thread.IsOpened())
             {
-                // The native handle is closed first so a blocking read returns, then the stop
-                // event lets the worker exit.
-                Module1.Simple_Close(m_simple_handle);
+                // The stop event is set first, so the worker takes the failed read that closing
+                // the native handle causes as a stop, not an error, and exits.
                 m_stop_ev.Set();
+                Module1.Simple_Close(m_simple_handle);
                 m_thread.Close();
                 m_check_err();
             }

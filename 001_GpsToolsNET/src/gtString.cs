@@ -80,9 +80,9 @@ namespace GpsToolsNET
                     val = Math.Round(v, decimals);
                 }
                 val2 = val;
-                // ToString uses the current culture, so the decimal separator may be a comma.
-                // Example: 3.14159 with 2 decimals gives "3.14" or "3,14".
-                val3 = val2.ToString();
+                // LCID 1033 fixes '.' as the decimal separator, as ToDouble reads it, whatever the
+                // machine culture. Example: 3.14159 with 2 decimals gives "3.14".
+                val3 = val2.ToString((new System.Globalization.CultureInfo(1033)).NumberFormat);
                 m_pString = val3;
                 finished = true;
             }
@@ -669,7 +669,8 @@ namespace GpsToolsNET
             }
             else
             {
-                len = 0;
+                // A null target is never found, as in InStr.
+                return -1;
             }
             i = -1;
             // An inx of -1 means "search from the end". A start past the length, or below -1,
@@ -699,7 +700,6 @@ namespace GpsToolsNET
 
             while (true)
             {
-                // A null target reaches this line with len 0 and dereferences target.
                 if (System.String.Compare(m_pString, inx, target.m_pString, 0, len, true) == 0)
                 {
                     i = inx;
