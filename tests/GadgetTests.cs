@@ -2,6 +2,7 @@ using System;
 using GpsToolsNET;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -87,6 +88,9 @@ namespace GpsTools.Tests
             gadget.Initialize(false);
             return gadget;
         }
+
+        static Delegate[] Handlers(object o, string field) =>
+            ((Delegate)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o))?.GetInvocationList() ?? new Delegate[0];
 
         static void Set(object o, string field, object value) =>
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
@@ -177,7 +181,7 @@ namespace GpsTools.Tests
         public void DeviceRemovalAndArrivalReinitializesOncePer20Seconds()
         {
             StandIn("gps-control.sh", "COM49", "1");
-            Gadget(50, 49, out _);
+            var gadget = Gadget(50, 49, out var dm);
             Func<int> starts = () => Commands(49).Count(c => c == "AT_OGPSP=7,2");
             Assert.True(Until(() => starts() == 1, 5000));
             Thread.Sleep(1000); // the watcher is running
@@ -187,6 +191,63 @@ namespace GpsTools.Tests
             Devices(0, 0); Thread.Sleep(500); Devices(50, 49);
             Thread.Sleep(5000);
             Assert.Equal(2, starts());
+
+            // Closed and initialized again, the initializer keeps one device-change handler.
+            dm.UnRegister(Guid.Empty);
+            gadget.Initialize(false);
+            Assert.Single(Handlers(dm.HardwareDetector, "DeviceChanged"));
+        }
+
+        [Fact]
+        public void InitializingTheGpsAgainKeepsOneSubscriptionEach()
+        {
+            StandIn("gps-control.sh", "COM55", "1");
+            var port = new SerialNETSerialPort();
+            var listener = new MobileBroadbandListener();
+            var gps = new GpsInitializer(port, listener, null);
+            int sinks = MbnConnectionManagerClass.AdvisedSinkCount;
+            gps.Initialize("COM55");
+            gps.Initialize("COM55");
+            Assert.Equal(sinks + 1, MbnConnectionManagerClass.AdvisedSinkCount);
+            Assert.Single(Handlers(listener, "OnConnectCompleteDelegate"));
+            Assert.Single(Handlers(port, "handler"));
+            gps.Dispose(); listener.Dispose(); port.Dispose();
+        }
+
+        [Fact]
+        public void ClockCommandKeepsItsSeparatorsInAnyCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI"); // "." for both date and time
+            MethodInfo format = typeof(GpsInitializer).GetMethod("GetFormattedTime", BindingFlags.NonPublic | BindingFlags.Static);
+            try { Assert.Equal("25/03/14,12:35:00+00", format.Invoke(null, new object[] { new DateTime(2025, 3, 14, 12, 35, 0, DateTimeKind.Utc) })); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        class CountingGps : IGPSService
+        {
+            public int Reads;
+            public void Initialize(string controlPort, string dataPort) { }
+            public bool IsValidNMEAStream() => false;
+            public Location GetLocation() { Interlocked.Increment(ref Reads); return Location.InvalidLocation(); }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void PollingStoppedAndStartedWithinItsSleepPollsOnOneThread()
+        {
+            var gps = new CountingGps();
+            var poller = (LocationPoller)Activator.CreateInstance(typeof(LocationPoller), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { gps }, null);
+            poller.NewLocation += location => { };
+            poller.StartPolling();
+            Assert.True(Until(() => gps.Reads == 1, 2000));
+            Thread.Sleep(2000);
+            poller.StopPolling();
+            poller.StartPolling();
+            Assert.True(Until(() => gps.Reads == 2, 2000));
+            Thread.Sleep(6000); // past the first thread's 7.5 s sleep, short of the second's
+            Assert.Equal(2, gps.Reads);
+            poller.StopPolling();
         }
 
         [Fact]

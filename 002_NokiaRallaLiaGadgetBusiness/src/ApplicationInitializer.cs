@@ -120,8 +120,9 @@ namespace Nokia.RallaLia.Gadget.Business {
         }
 
         public virtual void Dispose() {
-            // Clears the flag so a later Initialize runs again, but the DeviceChanged handler from
-            // before stays attached.
+            // Clears the flag so a later Initialize runs again, and removes the DeviceChanged
+            // handler that Initialize attaches again.
+            hardwareDetector.DeviceChanged -= new DeviceChangedHandler(ReinitializeOnDeviceChange);
             initialized = false;
         }
 

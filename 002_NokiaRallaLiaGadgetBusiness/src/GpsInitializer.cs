@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using log4net;
 using Nokia.RallaLia.Gadget.Business.Properties;
@@ -56,11 +57,15 @@ namespace Nokia.RallaLia.Gadget.Business
 
                     controlPort.Initialize(controlPortName);
                     // Subscribed before Open so that replies to the first commands are not missed.
+                    // Removed first, so a handler left by an earlier or failed initialization is
+                    // not added twice.
+                    controlPort.DataReceived -= DataReceived;
                     controlPort.DataReceived += DataReceived;
                     controlPort.Open();
 
                     SendInitializationSequence(controlPort);
 
+                    mbListener.OnConnectComplete -= ConnectComplete;
                     mbListener.OnConnectComplete += ConnectComplete;
                     mbListener.StartListening();
                     initialized = true;
@@ -71,6 +76,11 @@ namespace Nokia.RallaLia.Gadget.Business
                 catch (Exception e)
                 {
                     log.Error("unable to initialize GPS, " + e.Message);
+                    // initialized stays false, so Dispose would release nothing: a failed start
+                    // keeps no handlers and closes the port here.
+                    controlPort.DataReceived -= DataReceived;
+                    mbListener.OnConnectComplete -= ConnectComplete;
+                    controlPort.Close();
                 }
             }
         }
@@ -88,10 +98,10 @@ namespace Nokia.RallaLia.Gadget.Business
         /// </summary>
         internal static string GetFormattedTime(DateTime time)
         {
-            string formattedTime = time.ToUniversalTime().ToString("yy/MM/dd,HH:mm:ss");
-            // In a custom format "/" is the culture's date separator, so cultures that use "." are
-            // mapped back to "/". "+00" matches the UTC conversion.
-            formattedTime = formattedTime.Replace(".", "/") + "+00";
+            // The invariant culture keeps "/" and ":" as written, whatever the machine's date and
+            // time separators. "+00" matches the UTC conversion.
+            string formattedTime = time.ToUniversalTime().ToString("yy/MM/dd,HH:mm:ss", CultureInfo.InvariantCulture);
+            formattedTime = formattedTime + "+00";
             return formattedTime;
         }
 
@@ -298,9 +308,10 @@ namespace Nokia.RallaLia.Gadget.Business
             {
                 if (disposing && initialized)
                 {
-                    StopEngine();
+                    // The handlers go first, so a stop command that cannot be written leaves none.
                     controlPort.DataReceived -= DataReceived;
                     mbListener.OnConnectComplete -= ConnectComplete;
+                    StopEngine();
                 }
             }
             catch (Exception e)

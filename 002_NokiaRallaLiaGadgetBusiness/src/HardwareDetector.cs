@@ -69,9 +69,11 @@ namespace Nokia.RallaLia.Gadget.Business
         {
             log.Debug("OnDeviceChanged called");
             // The watcher's EventArgs are dropped, so subscribers must query the ports again.
-            if (DeviceChanged != null)
+            // Read once, so a subscriber leaving on another thread cannot null it before the call.
+            DeviceChangedHandler subscribers = DeviceChanged;
+            if (subscribers != null)
             {
-                DeviceChanged();
+                subscribers();
             }
         }
 

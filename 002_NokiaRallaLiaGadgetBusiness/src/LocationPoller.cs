@@ -10,6 +10,8 @@ namespace Nokia.RallaLia.Gadget.Business {
         static readonly ILog log = LogManager.GetLogger(typeof(LocationPoller));
 
         bool isLocationPollingRunning = false;
+        // The latest polling thread; one that a later StartPolling replaced stops at its next check.
+        Thread pollingThread;
         internal bool IsListening { get; private set; }
 
         readonly IGPSService gpsService;
@@ -36,6 +38,7 @@ namespace Nokia.RallaLia.Gadget.Business {
             isLocationPollingRunning = true;
             Thread computationThread = 
                 new Thread(new ThreadStart(RunLocationPolling));
+            pollingThread = computationThread;
             // The polling thread is single-threaded apartment, matching the COM-hosted widget.
             computationThread.SetApartmentState(ApartmentState.STA);
             //kick off the polling thread
@@ -53,7 +56,7 @@ namespace Nokia.RallaLia.Gadget.Business {
         }
         
         private void RunLocationPolling() {
-            while (isLocationPollingRunning) {
+            while (isLocationPollingRunning && pollingThread == Thread.CurrentThread) {
                 ListenToLocation();
                 if (isLocationPollingRunning) {
                     log.Debug("sleeping 7500");

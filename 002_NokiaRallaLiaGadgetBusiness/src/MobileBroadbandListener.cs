@@ -88,8 +88,12 @@ namespace Nokia.RallaLia.Gadget.Business
 
         public virtual void StartListening()
         {
-            // Each call makes a new manager and overwrites icpConnection and cookieConnection.
-            // Dispose unadvises only the pair stored by the latest call.
+            // Each call makes a new manager and overwrites icpConnection and cookieConnection, so
+            // the subscription of an earlier call is ended first. Dispose unadvises the latest.
+            if (icpConnection != null)
+            {
+                icpConnection.Unadvise(cookieConnection);
+            }
             MbnApi.MbnConnectionManager manager = new MbnApi.MbnConnectionManagerClass();
             IConnectionPointContainer icpContainer = (IConnectionPointContainer)manager;
             Guid iidConnectionEventsGuid = typeof(IMbnConnectionEvents).GUID;
@@ -107,13 +111,16 @@ namespace Nokia.RallaLia.Gadget.Business
         {
             // Called by ConnectionEventsSink. With no subscribers the event is dropped. Any status
             // other than CONNECTION_SUCCEEDED is dropped here as well.
-            if (OnConnectCompleteDelegate != null)
+            // Each handler field is read once, so a subscriber leaving on another thread cannot null
+            // it between the check and the call.
+            ConnectCompleteHandler subscribers = OnConnectCompleteDelegate;
+            if (subscribers != null)
             {
                 // forward the status only in case of successful connection. In case of failure the correct handler is
                 // this.OnDisconnectComplete()
                 if (status == CONNECTION_SUCCEEDED)
                 {
-                    OnConnectCompleteDelegate(status);
+                    subscribers(status);
                 }                
             }
         }
@@ -121,17 +128,19 @@ namespace Nokia.RallaLia.Gadget.Business
         /// <param name="status"> </param>
         internal void InvokeDisconnectComplete(int status)
         {
-            if (OnDisconnectCompleteDelegate != null)
+            DisconnectCompleteHandler subscribers = OnDisconnectCompleteDelegate;
+            if (subscribers != null)
             {
-                OnDisconnectCompleteDelegate(status);
+                subscribers(status);
             }
         }
 
         internal void InvokeConnectStateChange()
         {
-            if (OnConnectStateChangeDelegate != null)
+            ConnectStateChangeHandler subscribers = OnConnectStateChangeDelegate;
+            if (subscribers != null)
             {
-                OnConnectStateChangeDelegate();
+                subscribers();
             }
         }
 

@@ -87,12 +87,14 @@ namespace Nokia.RallaLia.Gadget.Business
                 log.Debug("data received from port " + portName + ": " + data);
             }
 
-            if (handler != null)
+            // Read once, so a subscriber leaving on another thread cannot null it before the call.
+            SerialDataReceivedEventHandler subscribers = handler;
+            if (subscribers != null)
             {
                 // Null reads are never forwarded to subscribers.
                 if (data != null)
                 {
-                    handler(data);
+                    subscribers(data);
                 }
 
             }
@@ -187,6 +189,8 @@ namespace Nokia.RallaLia.Gadget.Business
             catch (Exception ex)
             {
                 log.Warn("unable to write " + sentence + ", " + ex.Message);
+                // The caller learns that nothing was sent.
+                throw;
             }
 
         }

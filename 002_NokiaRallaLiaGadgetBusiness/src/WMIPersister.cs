@@ -95,9 +95,9 @@ namespace Nokia.RallaLia.Gadget.Business
             {
                 try
                 {
-                    // Takes five characters after the parenthesis, so "(COM3)" gives "COM3)" and
-                    // the closing parenthesis is then removed; ports above COM9999 are cut short.
-                    portName = caption.Substring(i + 1, 5);
+                    // Takes the characters up to the closing parenthesis, so "(COM3)" gives "COM3"
+                    // and "(COM123)" gives "COM123".
+                    portName = caption.Substring(i + 1, caption.IndexOf(')', i) - i - 1);
                     portName = portName.Replace(")", "");
                 }
                 catch (Exception)

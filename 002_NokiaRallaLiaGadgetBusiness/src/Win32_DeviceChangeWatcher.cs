@@ -207,9 +207,11 @@ namespace Nokia.RallaLia.Gadget.Business
              
             // Runs on its own thread, outside deviceEventTimeLock, so slow subscribers do not
             // delay event processing.
-            if (this.deviceInserted != null)
+            // Read once, so a subscriber leaving on another thread cannot null it before the call.
+            DeviceInsertedEventHandler subscribers = this.deviceInserted;
+            if (subscribers != null)
             {
-                this.deviceInserted(new EventArgs());
+                subscribers(new EventArgs());
             }
         }
 
