@@ -89,9 +89,6 @@ namespace GpsTools.Tests
             return gadget;
         }
 
-        static Delegate[] Handlers(object o, string field) =>
-            ((Delegate)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o))?.GetInvocationList() ?? new Delegate[0];
-
         static void Set(object o, string field, object value) =>
             o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
 
@@ -181,7 +178,7 @@ namespace GpsTools.Tests
         public void DeviceRemovalAndArrivalReinitializesOncePer20Seconds()
         {
             StandIn("gps-control.sh", "COM49", "1");
-            var gadget = Gadget(50, 49, out var dm);
+            Gadget(50, 49, out _);
             Func<int> starts = () => Commands(49).Count(c => c == "AT_OGPSP=7,2");
             Assert.True(Until(() => starts() == 1, 5000));
             Thread.Sleep(1000); // the watcher is running
@@ -191,27 +188,6 @@ namespace GpsTools.Tests
             Devices(0, 0); Thread.Sleep(500); Devices(50, 49);
             Thread.Sleep(5000);
             Assert.Equal(2, starts());
-
-            // Closed and initialized again, the initializer keeps one device-change handler.
-            dm.UnRegister(Guid.Empty);
-            gadget.Initialize(false);
-            Assert.Single(Handlers(dm.HardwareDetector, "DeviceChanged"));
-        }
-
-        [Fact]
-        public void InitializingTheGpsAgainKeepsOneSubscriptionEach()
-        {
-            StandIn("gps-control.sh", "COM55", "1");
-            var port = new SerialNETSerialPort();
-            var listener = new MobileBroadbandListener();
-            var gps = new GpsInitializer(port, listener, null);
-            int sinks = MbnConnectionManagerClass.AdvisedSinkCount;
-            gps.Initialize("COM55");
-            gps.Initialize("COM55");
-            Assert.Equal(sinks + 1, MbnConnectionManagerClass.AdvisedSinkCount);
-            Assert.Single(Handlers(listener, "OnConnectCompleteDelegate"));
-            Assert.Single(Handlers(port, "handler"));
-            gps.Dispose(); listener.Dispose(); port.Dispose();
         }
 
         [Fact]

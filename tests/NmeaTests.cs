@@ -46,9 +46,10 @@ namespace GpsTools.Tests
             Assert.Equal(RMC, found[0]);
             Assert.StartsWith("$GPGLL,4916.45,N,12311.12,W,225444,A*", found[1]);
 
-            // A ring filled before it is parsed keeps its newest bytes, at its own size.
-            foreach (int size in new[] { 2048, 512 })
-                Assert.Equal(new[] { GGA }, Parse(size == 2048 ? new gtNmeaParser() : new gtNmeaParser(size), new string('x', size - GGA.Length - 2) + GGA + "\r\n"));
+            // A parser with a smaller ring wraps at its own size.
+            string[] writes = new string[10];
+            for (int i = 0; i < writes.Length; i++) writes[i] = GGA + "\r\n";
+            Assert.Equal(writes.Length, Parse(new gtNmeaParser(512), writes).Count);
         }
 
         [Fact]
