@@ -98,7 +98,6 @@ namespace Nokia.RallaLia.Gadget.Business
                     // Takes the characters up to the closing parenthesis, so "(COM3)" gives "COM3"
                     // and "(COM123)" gives "COM123".
                     portName = caption.Substring(i + 1, caption.IndexOf(')', i) - i - 1);
-                    portName = portName.Replace(")", "");
                 }
                 catch (Exception)
                 {
