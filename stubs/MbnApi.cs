@@ -1,6 +1,6 @@
 // A small stand-in for outside code that cannot be had here: the Windows Mobile Broadband API
-// (MbnApi COM interop). It is written from the caller in 002 (MobileBroadbandListener) and has
-// only the members it uses. It is not the vendor code.
+// (MbnApi COM interop). It is written from the caller in the gadget component
+// (MobileBroadbandListener) and has only the members it uses. It is not the vendor code.
 //
 // A connection manager hands out one connection point for IMbnConnectionEvents. Advise keeps the
 // sink under a new cookie and Unadvise drops it. Like the real service, all managers share one set

@@ -1,6 +1,6 @@
 // A small stand-in for outside code that cannot be had here: the SerialNET serial library (from
-// SerialTools). It is written from the caller in 002 (SerialNETSerialPort) and has only the
-// members it uses. It is not the vendor code.
+// SerialTools). It is written from the caller in the gadget component (SerialNETSerialPort) and has
+// only the members it uses. It is not the vendor code.
 //
 // Port hands the work to System.IO.Ports.SerialPort, on the port "COM" + ComPort (under Mono on
 // Linux that is the file of that name in the working directory, e.g. a link to a pty). While the

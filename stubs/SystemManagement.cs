@@ -1,6 +1,6 @@
-// A small stand-in for outside code that cannot be had here: Windows WMI (System.Management).
-// It is written from the callers in 002 (WMIPersister, Win32_DeviceChangeWatcher) and has only
-// the members they use. It is not the vendor code.
+// A small stand-in for outside code that cannot be had here: Windows WMI (System.Management). It is
+// written from the callers in the gadget component (WMIPersister, Win32_DeviceChangeWatcher) and
+// has only the members they use. It is not the vendor code.
 //
 // The devices come from a text file, one device caption per line, for example
 // "Nokia N-Series GPS Data Interface (COM5)". The file is named by the environment variable
