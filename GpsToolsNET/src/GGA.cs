@@ -84,7 +84,7 @@ using System.Runtime.InteropServices;
     		{
     			if (m_position.ReleaseObject() == 0)
     			{
-    				gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.mn();
+    				gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.Destroy();
     			}
     			// The field is cleared even when other holders keep the object alive, so this
     			// instance never touches it again.
@@ -95,7 +95,7 @@ using System.Runtime.InteropServices;
     		{
     			if (m_utc.ReleaseObject() == 0)
     			{
-    				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.mu();
+    				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.Destroy();
     			}
     			m_utc = null;
     		}
@@ -104,7 +104,7 @@ using System.Runtime.InteropServices;
     		{
     			if (m_sentence.ReleaseObject() == 0)
     			{
-    				gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.ms();
+    				gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.Destroy();
     			}
     			m_sentence = null;
     		}
@@ -303,7 +303,7 @@ using System.Runtime.InteropServices;
     		{
     			if (m_utc.ReleaseObject() == 0)
     			{
-    				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.mu();
+    				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.Destroy();
     			}
     			m_utc = null;
     		}
@@ -376,7 +376,7 @@ using System.Runtime.InteropServices;
     		{
     			if (m_position.ReleaseObject() == 0)
     			{
-    				gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.mn();
+    				gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.Destroy();
     			}
     			m_position = null;
     		}
@@ -429,7 +429,7 @@ using System.Runtime.InteropServices;
     			{
     				if (m_sentence.ReleaseObject() == 0)
     				{
-    				gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.ms();
+    				gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.Destroy();
     				}
     			}
     			m_sentence = sentence;
@@ -442,28 +442,28 @@ using System.Runtime.InteropServices;
     				m_bValid = (pField.GetChar(0) != '0');
     				m_bDifferentialFix = pField.GetChar(0) == '2';
     // Each field returned by GetField is released here after use.
-    if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+    if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
     			}
     
     			pField = m_sentence.GetField((short)GGA_FIELD.GGA_HDOP);
     			if (pField != null)
     			{
     				m_dblHdop = pField.ToDouble();
-    if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+    if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
     			}
     
     			pField = m_sentence.GetField((short)GGA_FIELD.GGA_SATELLITES_IN_VIEW);
     			if (pField != null)
     			{
     				m_siSatellitesInView = pField.ToShort();
-    if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+    if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
     			}
     
     			pField = m_sentence.GetField((short)GGA_FIELD.GGA_UTC);
     			// The date-time is built even when the field is null, so m_utc is always non-null
     			// after a GGA sentence has been accepted.
     			m_utc = new gtDateTime(pField);
-    			if (pField != null  && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+    			if (pField != null  && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
     
     			gtString pLat = m_sentence.GetField((short)GGA_FIELD.GGA_LAT);
     			gtString pLatH = m_sentence.GetField((short)GGA_FIELD.GGA_LAT_IND);
@@ -476,12 +476,12 @@ using System.Runtime.InteropServices;
     			// along with the datum index truncated to short.
     			m_position = new gtPosition(pLat, pLon, pLatH, pLonH, pAlt, pAltH, (short)datum_inx);
     
-    if (pLat != null  && System.Environment.HasShutdownStarted == false && pLat.ReleaseObject() == 0) pLat.mp();
-    if (pLon != null  && System.Environment.HasShutdownStarted == false && pLon.ReleaseObject() == 0) pLon.mp();
-    if (pLatH != null  && System.Environment.HasShutdownStarted == false && pLatH.ReleaseObject() == 0) pLatH.mp();
-    if (pLonH != null  && System.Environment.HasShutdownStarted == false && pLonH.ReleaseObject() == 0) pLonH.mp();
-    if (pAlt != null  && System.Environment.HasShutdownStarted == false && pAlt.ReleaseObject() == 0) pAlt.mp();
-    if (pAltH != null  && System.Environment.HasShutdownStarted == false && pAltH.ReleaseObject() == 0) pAltH.mp();
+    if (pLat != null  && System.Environment.HasShutdownStarted == false && pLat.ReleaseObject() == 0) pLat.Destroy();
+    if (pLon != null  && System.Environment.HasShutdownStarted == false && pLon.ReleaseObject() == 0) pLon.Destroy();
+    if (pLatH != null  && System.Environment.HasShutdownStarted == false && pLatH.ReleaseObject() == 0) pLatH.Destroy();
+    if (pLonH != null  && System.Environment.HasShutdownStarted == false && pLonH.ReleaseObject() == 0) pLonH.Destroy();
+    if (pAlt != null  && System.Environment.HasShutdownStarted == false && pAlt.ReleaseObject() == 0) pAlt.Destroy();
+    if (pAltH != null  && System.Environment.HasShutdownStarted == false && pAltH.ReleaseObject() == 0) pAltH.Destroy();
     		}
     	}
 
@@ -496,7 +496,7 @@ using System.Runtime.InteropServices;
     		{
     			str = s.GetSentence(true);
     		}
-    if (s != null  && System.Environment.HasShutdownStarted == false && s.ReleaseObject() == 0) s.ms();
+    if (s != null  && System.Environment.HasShutdownStarted == false && s.ReleaseObject() == 0) s.Destroy();
     		return str;
     	} /* GetString */
 
@@ -516,7 +516,7 @@ using System.Runtime.InteropServices;
     		m_bSentenceDirty = true;
     	}
 
-    public void nj(){System.GC.SuppressFinalize(this);Finalize();}
+    public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
     } /* gtNmeaGGA */
     
@@ -560,7 +560,7 @@ using System.Runtime.InteropServices;
             {
                 dt = rhs.GetDateTimeNET();
                 // The reference that GetUTC added is released once the time is read.
-                if (!System.Environment.HasShutdownStarted && rhs.ReleaseObject() == 0) rhs.mu();
+                if (!System.Environment.HasShutdownStarted && rhs.ReleaseObject() == 0) rhs.Destroy();
             }
             else
             {

@@ -44,7 +44,7 @@ using System.Runtime.InteropServices;
                 {
                     dt = rhs.GetDateTimeNET();
                     // The reference that GetUTC added is released once the time is read.
-                    if (!System.Environment.HasShutdownStarted && rhs.ReleaseObject() == 0) rhs.mu();
+                    if (!System.Environment.HasShutdownStarted && rhs.ReleaseObject() == 0) rhs.Destroy();
                 }
                 else
                 {
@@ -143,7 +143,7 @@ internal partial class gtNmeaGLL : gtObject
 		{
 			if (m_position.ReleaseObject() == 0)
 			{
-				gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.mn();
+				gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.Destroy();
 			}
 			m_position = null;
 		}
@@ -151,7 +151,7 @@ internal partial class gtNmeaGLL : gtObject
 		{
 			if (m_utc.ReleaseObject() == 0)
 			{
-				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.mu();
+				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.Destroy();
 			}
 			m_utc = null;
 		}
@@ -159,7 +159,7 @@ internal partial class gtNmeaGLL : gtObject
 		{
 			if (m_sentence.ReleaseObject() == 0)
 			{
-				gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.ms();
+				gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.Destroy();
 			}
 			m_sentence = null;
 		}
@@ -201,7 +201,7 @@ internal partial class gtNmeaGLL : gtObject
 			{
 				if (m_utc.ReleaseObject() == 0)
 				{
-				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.mu();
+				gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.Destroy();
 				}
 				m_utc = null;
 			}
@@ -285,7 +285,7 @@ internal partial class gtNmeaGLL : gtObject
 			{
 				if (m_position.ReleaseObject() == 0)
 				{
-					gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.mn();
+					gtPosition pTmp = this.m_position; if(pTmp != null) pTmp.Destroy();
 				}
 				m_position = null;
 			}
@@ -308,7 +308,7 @@ internal partial class gtNmeaGLL : gtObject
 				{
 					if (m_sentence.ReleaseObject() == 0)
 					{
-					gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.ms();
+					gtNmeaSentence pTmp = this.m_sentence; if(pTmp != null) pTmp.Destroy();
 					}
 					m_sentence = null;
 				}
@@ -319,14 +319,14 @@ internal partial class gtNmeaGLL : gtObject
 					// Only status 'A' counts as valid; any other character, such as 'V', marks the
 					// data as invalid.
 					m_valid = pField.GetChar(0) == 'A';
-					if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+					if (System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 				}
 				pField = m_sentence.GetField((short)GLL_FIELD.GLL_GPS_UTC);
 
 				// The UTC object is created even when the field is null, so m_utc is set once a
 				// GLL sentence has been accepted.
 				m_utc = new gtDateTime(pField);
-			if(pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+			if(pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 				
 				gtString pLat = m_sentence.GetField((short)GLL_FIELD.GLL_LAT);
 				gtString pLatH = m_sentence.GetField((short)GLL_FIELD.GLL_LAT_IND);
@@ -336,10 +336,10 @@ internal partial class gtNmeaGLL : gtObject
 				// GLL carries no altitude, so both altitude arguments are null.
 				m_position = new gtPosition(pLat, pLon, pLatH, pLonH, null, null, (short)datum_inx);
 				
-				if(pLat != null && System.Environment.HasShutdownStarted == false && pLat.ReleaseObject() == 0) pLat.mp();
-				if(pLon != null && System.Environment.HasShutdownStarted == false && pLon.ReleaseObject() == 0) pLon.mp();
-				if(pLatH != null && System.Environment.HasShutdownStarted == false && pLatH.ReleaseObject() == 0) pLatH.mp();
-				if(pLonH != null && System.Environment.HasShutdownStarted == false && pLonH.ReleaseObject() == 0) pLonH.mp();
+				if(pLat != null && System.Environment.HasShutdownStarted == false && pLat.ReleaseObject() == 0) pLat.Destroy();
+				if(pLon != null && System.Environment.HasShutdownStarted == false && pLon.ReleaseObject() == 0) pLon.Destroy();
+				if(pLatH != null && System.Environment.HasShutdownStarted == false && pLatH.ReleaseObject() == 0) pLatH.Destroy();
+				if(pLonH != null && System.Environment.HasShutdownStarted == false && pLonH.ReleaseObject() == 0) pLonH.Destroy();
 			}
 		}
 
@@ -353,7 +353,7 @@ internal partial class gtNmeaGLL : gtObject
     		str = s.GetSentence(true);
     	}
 // The temporary sentence is released after its text has been taken.
-if (s != null && System.Environment.HasShutdownStarted == false && s.ReleaseObject() == 0) s.ms();
+if (s != null && System.Environment.HasShutdownStarted == false && s.ReleaseObject() == 0) s.Destroy();
     	return str;
     } /* GetString */
 
@@ -366,7 +366,7 @@ if (s != null && System.Environment.HasShutdownStarted == false && s.ReleaseObje
     	m_sentence_dirty = true;
     } /* m_init */
 
-    public void nk(){System.GC.SuppressFinalize(this);Finalize();}
+    public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
     } /* gtNmeaGLL */
 }

@@ -457,7 +457,7 @@ namespace GpsToolsNET
                 {
                     DateTime dt = retGtPos.GetDateTimeNET();
                     // The reference that GetUTC added is released once the time is read.
-                    if (!System.Environment.HasShutdownStarted && retGtPos.ReleaseObject() == 0) retGtPos.mu();
+                    if (!System.Environment.HasShutdownStarted && retGtPos.ReleaseObject() == 0) retGtPos.Destroy();
                     return dt;
                 }
                 else

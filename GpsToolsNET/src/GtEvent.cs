@@ -26,7 +26,7 @@ namespace GpsToolsNET
             finally
             {
                 if (false == ret)
-                    mj();
+                    Destroy();
             }
             
         }
@@ -46,7 +46,7 @@ namespace GpsToolsNET
             finally
             {
                 if (false == ret)
-                    mj();
+                    Destroy();
             }
         }
 
@@ -158,7 +158,7 @@ namespace GpsToolsNET
         /// <summary>
         /// Destructor user method.
         /// </summary>
-        public void my()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

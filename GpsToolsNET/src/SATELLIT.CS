@@ -90,7 +90,7 @@ internal class gtSatellite : gtObject
     
 	public void SetUsedForFix([MarshalAs(UnmanagedType.U1)]bool v) {  m_used_for_fix = v; }
 
-    public void nl(){System.GC.SuppressFinalize(this);Finalize();}
+    public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
 } /* gtSatellite */
 
@@ -162,7 +162,7 @@ public bool Build(gtNmeaSentence p_sentence)
 		{
 			pField = p_sentence.GetField((short)GSV_FIELD.GSV_MESSAGE);
 			num = pField != null ? pField.ToShort() : (short)0;
-			if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+			if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 
 			if (num != m_next_message)
 			{
@@ -174,7 +174,7 @@ public bool Build(gtNmeaSentence p_sentence)
 			{
 				pField = p_sentence.GetField((short)i);
 				num = (pField != null) ? ((short)pField.ToInt()) : ((short)0);
-				if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+				if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 
 				if (num != 0)
 				{
@@ -188,18 +188,18 @@ public bool Build(gtNmeaSentence p_sentence)
 					i = i + 1;
 					pField = p_sentence.GetField((short)i);
 					pSat.SetElevation(pField != null ? pField.ToShort() : (short)0);
-					if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+					if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 					i = i + 1;
 					pField = p_sentence.GetField((short)i);
 					pSat.SetAzimuth(pField != null ? pField.ToShort() : (short)0);
-					if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+					if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 					i = i + 1;
 					pField = p_sentence.GetField((short)i);
 					num = pField != null ? pField.ToShort() : (short)0;
-					if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+					if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 					pSat.SetSNR(num);
 					i = i + 1;
-if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.ReleaseObject() == 0) pSat.nl();
+if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.ReleaseObject() == 0) pSat.Destroy();
 				}
 				else
 				{
@@ -209,12 +209,12 @@ if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.Releas
 			pField = p_sentence.GetField((short)GSV_FIELD.GSV_NUM_MESSAGES);
 			if ((pField != null ? pField.ToShort() : (short)0) == m_next_message)
 			{
-if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 
 				return true;
 			}
 			m_next_message++;
-if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 
 			return false;
 		}
@@ -225,7 +225,7 @@ if (pField != null && System.Environment.HasShutdownStarted == false && pField.R
 		{
 			pField = p_sentence.GetField((short)i);
 			num = (pField != null) ? ((short)pField.ToInt()) : ((short)0);
-			if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.mp();
+			if (pField != null && System.Environment.HasShutdownStarted == false && pField.ReleaseObject() == 0) pField.Destroy();
 
 			if (num != 0)
 			{
@@ -237,7 +237,7 @@ if (pField != null && System.Environment.HasShutdownStarted == false && pField.R
 					pSat.SetUsedForFix(true);
 					m_list.Insert(pSat);
 				}
-if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.ReleaseObject() == 0)pSat.nl();
+if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.ReleaseObject() == 0)pSat.Destroy();
 			}
 		}
 		}
@@ -255,7 +255,7 @@ if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.Releas
     		m_next_message = 1;
     	} /* m_cleanup */
 
-    public void nm(){System.GC.SuppressFinalize(this);Finalize();}
+    public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
 } /* gtSatellites */
 

@@ -309,7 +309,7 @@ namespace GpsToolsNET
                 {
                     v = t.GetDateTimeNET();
                     // The reference that GetUTC added is released once the time is read.
-                    if (!System.Environment.HasShutdownStarted && t.ReleaseObject() == 0) t.mu();
+                    if (!System.Environment.HasShutdownStarted && t.ReleaseObject() == 0) t.Destroy();
                 }
                 else
                 {
@@ -442,7 +442,7 @@ namespace GpsToolsNET
             {
                 if (!ok)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -463,7 +463,7 @@ namespace GpsToolsNET
             {
                 if (!ok)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -478,7 +478,7 @@ namespace GpsToolsNET
                 if (m_sentence.ReleaseObject() == 0)
                 {
                     s = m_sentence;
-                    if (s != null) s.ms();
+                    if (s != null) s.Destroy();
                 }
                 m_sentence = (null);
             }
@@ -634,7 +634,7 @@ namespace GpsToolsNET
                     if (m_sentence.ReleaseObject() == 0)
                     {
                         s = m_sentence;
-                        if (s != null) s.ms();
+                        if (s != null) s.Destroy();
                     }
                     m_sentence = (null);
                 }
@@ -651,7 +651,7 @@ namespace GpsToolsNET
                     // finalization order makes the release unreliable.
                     if ((!System.Environment.HasShutdownStarted) && (so.ReleaseObject() == 0))
                     {
-                        so.mp();
+                        so.Destroy();
                     }
                 }
                 gtString gs;
@@ -661,7 +661,7 @@ namespace GpsToolsNET
                     m_ground_speed = gs.ToDouble();
                     if ((!System.Environment.HasShutdownStarted) && (gs.ReleaseObject() == 0))
                     {
-                        gs.mp();
+                        gs.Destroy();
                     }
                 }
                 gtString hs;
@@ -671,7 +671,7 @@ namespace GpsToolsNET
                     m_heading = hs.ToDouble();
                     if ((!System.Environment.HasShutdownStarted) && (hs.ReleaseObject() == 0))
                     {
-                        hs.mp();
+                        hs.Destroy();
                     }
                 }
                 gtString ms;
@@ -687,7 +687,7 @@ namespace GpsToolsNET
                     }
                     if ((!System.Environment.HasShutdownStarted) && (ms.ReleaseObject() == 0))
                     {
-                        ms.mp();
+                        ms.Destroy();
                     }
                 }
                 // The cached values now match the attached sentence. Any setter that changes a
@@ -712,7 +712,7 @@ namespace GpsToolsNET
             }
             if ((s != null) && (!System.Environment.HasShutdownStarted) && (s.ReleaseObject() == 0))
             {
-                s.ms();
+                s.Destroy();
             }
             return functionReturnValue;
         }
@@ -738,7 +738,7 @@ namespace GpsToolsNET
             }
             return v * 180.0 / 3.141592653589793;
         }
-        public void oc()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();
@@ -749,7 +749,7 @@ namespace GpsToolsNET
     {
         private int m_l_handle;
         private int m_error_handle;
-        public void od()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();
@@ -805,7 +805,7 @@ namespace GpsToolsNET
             {
                 if (!ok)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -822,7 +822,7 @@ namespace GpsToolsNET
                 if (m_sentence.ReleaseObject() == 0)
                 {
                     s = m_sentence;
-                    if (s != null) s.ms();
+                    if (s != null) s.Destroy();
                 }
                 m_sentence = (null);
             }
@@ -953,7 +953,7 @@ namespace GpsToolsNET
                     if (m_sentence.ReleaseObject() == 0)
                     {
                         s = m_sentence;
-                        if (s != null) s.ms();
+                        if (s != null) s.Destroy();
                     }
                     m_sentence = (null);
                 }
@@ -992,7 +992,7 @@ namespace GpsToolsNET
             m_sentence = (null);
             m_sentence_dirty = true;
         }
-        public void oe()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

@@ -29,7 +29,7 @@ namespace GpsToolsNET {
                         if (m_org_str.ReleaseObject() == 0) {
                             gtString obj = m_org_str;
                             if (obj != null) {
-                                obj.mp();
+                                obj.Destroy();
                             }
                         }
                         m_org_str = null;
@@ -46,7 +46,7 @@ namespace GpsToolsNET {
                 // If any step above throws, the partly built object is released before the
                 // exception leaves the constructor.
                 if (!i) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!b) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -96,7 +96,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }

@@ -21,7 +21,7 @@ namespace GpsToolsNET
         {
             bool done = false; try { 
             m_date_time = a;
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
             
         }
 
@@ -34,7 +34,7 @@ namespace GpsToolsNET
         {
             bool done = false; try { 
             m_set_date_time(null, time);
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
         }
 
 
@@ -48,7 +48,7 @@ namespace GpsToolsNET
             bool done = false; try { 
 
             m_set_date_time(date, time);
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
         }
 
 
@@ -62,7 +62,7 @@ namespace GpsToolsNET
             
             DateTime date_time = new System.DateTime(a.m_date_time.Ticks);
             m_date_time = date_time;
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
         }
 
 
@@ -74,7 +74,7 @@ namespace GpsToolsNET
            bool done = false; try { 
                 DateTime date_time = new System.DateTime(0);
                 m_date_time = date_time;
-                done = true;}finally{if(false == done)mj();}
+                done = true;}finally{if(false == done)Destroy();}
         }
 
         //methods
@@ -328,7 +328,7 @@ namespace GpsToolsNET
         /// <summary>
         /// Destructor user method.
         /// </summary>
-        public void mu()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

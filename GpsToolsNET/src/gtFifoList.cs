@@ -15,7 +15,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }

@@ -51,7 +51,7 @@ namespace GpsToolsNET
                         {
                             if (0 == a_nmea_rmc.ReleaseObject())
                             {
-                                a_nmea_rmc.nn();
+                                a_nmea_rmc.Destroy();
                             }
                         }
                     };
@@ -96,7 +96,7 @@ namespace GpsToolsNET
                                 if (0 == m_pDate.ReleaseObject())
                                 {
                                     gtDateTime aa = m_pDate;
-                                    if (null != aa) aa.mu();
+                                    if (null != aa) aa.Destroy();
                                 }
                                 m_pDate = null;
                             }
@@ -107,14 +107,14 @@ namespace GpsToolsNET
                         {
                             if (0 == d.ReleaseObject())
                             {
-                                d.mu();
+                                d.Destroy();
                             }
                         }
                         if (null != a_nmea_gll && false == Environment.HasShutdownStarted)
                         {
                             if (0 == a_nmea_gll.ReleaseObject())
                             {
-                                a_nmea_gll.nk();
+                                a_nmea_gll.Destroy();
                             }
                         }
                     }; 
@@ -150,7 +150,7 @@ namespace GpsToolsNET
                                 if (0 == m_pDate.ReleaseObject())
                                 {
                                     gtDateTime aa = m_pDate;
-                                    if (null != aa) aa.mu();
+                                    if (null != aa) aa.Destroy();
                                 }
                                 m_pDate = null;
                             }
@@ -161,14 +161,14 @@ namespace GpsToolsNET
                         {
                             if (0 == d_b.ReleaseObject())
                             {
-                                d_b.mu();
+                                d_b.Destroy();
                             }
                         }
                         if (null != a_nmea_gga && false == Environment.HasShutdownStarted)
                         {
                             if (0 == a_nmea_gga.ReleaseObject())
                             {
-                                a_nmea_gga.nj();
+                                a_nmea_gga.Destroy();
                             }
                         }
                     };
@@ -176,7 +176,7 @@ namespace GpsToolsNET
                 default:
                     break;
             }
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
 
         }
 
@@ -209,7 +209,7 @@ namespace GpsToolsNET
 
 
             m_pPosition = copy_pos;
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
             
 
         }
@@ -267,7 +267,7 @@ namespace GpsToolsNET
         }
 
 
-        public void mv()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

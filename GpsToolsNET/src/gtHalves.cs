@@ -42,7 +42,7 @@ namespace GpsToolsNET
             return m_sentence;
         }
 
-        public void nn()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

@@ -124,7 +124,7 @@ using System.Runtime.InteropServices;
     					m_heading = pRMC.GetHeading();
     					m_magnetic_variation = pRMC.GetMagneticVariation();
     					m_valid = pRMC.GetValid();
-    					if (pRMC != null && System.Environment.HasShutdownStarted == false && pRMC.ReleaseObject() == 0) pRMC.nn();
+    					if (pRMC != null && System.Environment.HasShutdownStarted == false && pRMC.ReleaseObject() == 0) pRMC.Destroy();
     					break;
     
     				case (short)NMEA_CMD.NMEA_CMD_VTG:
@@ -133,7 +133,7 @@ using System.Runtime.InteropServices;
     					m_heading = pVTG.GetHeading();
     					m_magnetic_variation = pVTG.GetMagneticVariation();
     					m_valid = pVTG.GetValid();
-    					if (pVTG != null && System.Environment.HasShutdownStarted == false && pVTG.ReleaseObject() == 0) pVTG.oc();
+    					if (pVTG != null && System.Environment.HasShutdownStarted == false && pVTG.ReleaseObject() == 0) pVTG.Destroy();
     					break;
     
     				default:
@@ -362,7 +362,7 @@ using System.Runtime.InteropServices;
     			m_ground_speed = 0.0;
     		} /* m_init */
 
-    public void ni(){System.GC.SuppressFinalize(this);Finalize();}
+    public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
     } /* gtMovement */
 }

@@ -23,7 +23,7 @@ namespace GpsToolsNET
             m_checksum_manatory = true;
             m_buf = new sbyte[2048];
             Reset();
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
         }
          
         /// <summary>
@@ -35,7 +35,7 @@ namespace GpsToolsNET
             m_checksum_manatory = true;
             m_buf = new sbyte[iBufferLen];
             Reset();
-            done = true;}finally{if(false == done)mj();}
+            done = true;}finally{if(false == done)Destroy();}
 
         }
         
@@ -190,7 +190,7 @@ namespace GpsToolsNET
                 {
                     if (0 == aa.ReleaseObject())
                     {
-                        aa.mp();
+                        aa.Destroy();
                     }
                 }
             }
@@ -419,7 +419,7 @@ namespace GpsToolsNET
         /// <summary>
         /// Destructor user method.
         /// </summary>
-        public void mx()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

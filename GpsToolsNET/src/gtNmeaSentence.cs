@@ -123,7 +123,7 @@ namespace GpsToolsNET
             m_fields = new List<string>(s.Split(','));
         }
 
-        public void ms()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

@@ -60,7 +60,6 @@ namespace GpsToolsNET
             Finalize();
         }
 
-        public void mj() { Dispose(); }
         public void Delete() { Dispose(); }
         public void Destroy() { Dispose(); }
         public void CleanupObject() { Dispose(); }

@@ -554,7 +554,7 @@ namespace GpsToolsNET
             m_modified_count++;
         }
 
-        public void mn()
+        public void Destroy()
         {
             System.GC.SuppressFinalize(this);
             Finalize();

@@ -16,7 +16,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -52,7 +52,7 @@ namespace GpsToolsNET {
             gtString tmp_1 = new gtString(key_name);
             gtRegKey x_3 = CreateSubKey(tmp_1);
             if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                tmp_1.mp();
+                tmp_1.Destroy();
             }
             return x_3;
         }
@@ -60,7 +60,7 @@ namespace GpsToolsNET {
             gtString tmp_2 = new gtString(key_name);
             DeleteSubKey(tmp_2);
             if (tmp_2 != null && !System.Environment.HasShutdownStarted && tmp_2.ReleaseObject() == 0) {
-                tmp_2.mp();
+                tmp_2.Destroy();
             }
         }
         /// <summary>
@@ -70,21 +70,21 @@ namespace GpsToolsNET {
             gtString tmp_1 = new gtString(key_name);
             DeleteSubKeyTree(tmp_1);
             if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                tmp_1.mp();
+                tmp_1.Destroy();
             }
         }
         public unsafe void DeleteValue(sbyte* value_name) {
             gtString tmp_3 = new gtString(value_name);
             DeleteValue(tmp_3);
             if (tmp_3 != null && !System.Environment.HasShutdownStarted && tmp_3.ReleaseObject() == 0) {
-                tmp_3.mp();
+                tmp_3.Destroy();
             }
         }
         public unsafe gtVariant GetValue(sbyte* value_name) {
             gtString tmp_3 = new gtString(value_name);
             gtVariant x_13 = GetValue(tmp_3);
             if (tmp_3 != null && !System.Environment.HasShutdownStarted && tmp_3.ReleaseObject() == 0) {
-                tmp_3.mp();
+                tmp_3.Destroy();
             }
             return x_13;
         }
@@ -96,7 +96,7 @@ namespace GpsToolsNET {
             gtString tmp_1 = new gtString(key_name);
             gtRegKey x_4 = OpenSubKey(tmp_1, read_only);
             if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                tmp_1.mp();
+                tmp_1.Destroy();
             }
             return x_4;
         }
@@ -104,7 +104,7 @@ namespace GpsToolsNET {
             gtString tmp_2 = new gtString(key_name);
             gtRegKey x_4 = OpenSubKey(tmp_2, false);
             if (tmp_2 != null && !System.Environment.HasShutdownStarted && tmp_2.ReleaseObject() == 0) {
-                tmp_2.mp();
+                tmp_2.Destroy();
             }
             return x_4;
         }

@@ -18,7 +18,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }

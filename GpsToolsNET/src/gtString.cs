@@ -22,7 +22,7 @@ namespace GpsToolsNET
 
         public unsafe gtString(string a)
         {
-            // The finished flag stays false if the body throws, so the finally block runs mj only
+            // The finished flag stays false if the body throws, so the finally block runs Destroy only
             // on a failed construction.
             bool finished = false;
             try
@@ -35,7 +35,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -54,7 +54,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -90,7 +90,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    this.mj();
+                    this.Destroy();
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    this.mj();
+                    this.Destroy();
                 }
             }
         }
@@ -179,7 +179,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -197,7 +197,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -238,7 +238,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -270,7 +270,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -289,7 +289,7 @@ namespace GpsToolsNET
             {
                 if (finished == false)
                 {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -801,7 +801,7 @@ namespace GpsToolsNET
             m_char_string = (sbyte *)0;
         }
 
-        public void mp()
+        public void Destroy()
         {
             // Finalizer cleanup runs now, and it is kept from running a second time on collection.
             System.GC.SuppressFinalize(this);

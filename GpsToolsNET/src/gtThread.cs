@@ -20,7 +20,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -39,7 +39,7 @@ namespace GpsToolsNET {
                     if (m_param.ReleaseObject() == 0) {
                         gtObject obj = m_param;
                         if (obj != null) {
-                            obj.mj();
+                            obj.Destroy();
                         }
                     }
                     m_param = null;
@@ -63,7 +63,7 @@ namespace GpsToolsNET {
                 if (m_param.ReleaseObject() == 0) {
                     gtObject obj = m_param;
                     if (obj != null) {
-                        obj.mj();
+                        obj.Destroy();
                     }
                 }
                 m_param = null;

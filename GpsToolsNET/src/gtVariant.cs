@@ -43,10 +43,10 @@ namespace GpsToolsNET {
                         // The temporary and the reference handed out by the getter are both
                         // released here, leaving only the reference taken by SetString.
                         if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                            tmp_1.mp();
+                            tmp_1.Destroy();
                         }
                         if (x_3 != null && !System.Environment.HasShutdownStarted && x_3.ReleaseObject() == 0) {
-                            x_3.mp();
+                            x_3.Destroy();
                         }
                         break;
                     case 1:
@@ -84,7 +84,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!ah) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -105,7 +105,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!b) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -123,7 +123,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!b) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -141,7 +141,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!b) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!ak) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -179,7 +179,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!b) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -199,7 +199,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!b) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace GpsToolsNET {
             }
             finally {
                 if (!a) {
-                    mj();
+                    Destroy();
                 }
             }
         }
@@ -233,7 +233,7 @@ namespace GpsToolsNET {
                 if (m_string.ReleaseObject() == 0) {
                     gtString returnValue_11 = m_string;
                     if (returnValue_11 != null) {
-                        returnValue_11.mp();
+                        returnValue_11.Destroy();
                     }
                 }
                 m_string = null;
@@ -330,7 +330,7 @@ namespace GpsToolsNET {
                 if (m_string.ReleaseObject() == 0) {
                     gtString obj = m_string;
                     if (obj != null) {
-                        obj.mp();
+                        obj.Destroy();
                     }
                 }
                 m_string = null;
@@ -356,7 +356,7 @@ namespace GpsToolsNET {
                 if (m_string.ReleaseObject() == 0) {
                     gtString obj = m_string;
                     if (obj != null) {
-                        obj.mp();
+                        obj.Destroy();
                     }
                 }
                 m_string = null;

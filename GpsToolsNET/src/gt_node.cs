@@ -20,7 +20,7 @@ namespace GpsToolsNET
             prev = null;
         }
                        
-        public void mq()
+        public void Destroy()
         {
             // Runs cleanup now and keeps the finalizer from running again.
             System.GC.SuppressFinalize(this);
