@@ -364,5 +364,19 @@ using System.Runtime.InteropServices;
 
     public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
+        /// <summary>
+        /// The speed in knots for frm 0, metres per second for 1, km/h for 2 and mph for 3.
+        /// </summary>
+        public double GetGroundSpeed(int frm)
+        {
+            if (m_err_num != 0) m_clear_err0();
+            switch (frm)
+            {
+                case 1: return m_ground_speed * 0.51444341959472;
+                case 2: return m_ground_speed * 1.85199631054099;
+                case 3: return m_ground_speed * 1.1507771555;
+                default: return m_ground_speed;
+            }
+        }
     } /* gtMovement */
 }

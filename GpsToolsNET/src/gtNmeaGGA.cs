@@ -518,6 +518,14 @@ using System.Runtime.InteropServices;
 
     public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
+        /// <summary>
+        /// The sentence this object was set from, with a reference for the caller; null if none.
+        /// </summary>
+        public gtNmeaSentence GetSentence()
+        {
+            if (m_sentence != null) m_sentence.AddReference();
+            return m_sentence;
+        }
     } /* gtNmeaGGA */
     
     public class NmeaGGA

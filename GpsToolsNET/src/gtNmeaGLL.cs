@@ -368,5 +368,10 @@ if (s != null && System.Environment.HasShutdownStarted == false && s.ReleaseObje
 
     public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
+        public gtNmeaSentence GetSentence()
+        {
+            if (m_sentence != null) m_sentence.AddReference();
+            return m_sentence;
+        }
     } /* gtNmeaGLL */
 }

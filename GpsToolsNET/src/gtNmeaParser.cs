@@ -424,5 +424,20 @@ namespace GpsToolsNET
             System.GC.SuppressFinalize(this);
             Finalize();
         }
+
+        /// <summary>
+        /// The sentence that the last successful Parse found, without its line end; the caller owns it.
+        /// </summary>
+        public gtNmeaSentence ReadSentence()
+        {
+            if (m_err_num != 0) m_clear_err0();
+            short len = m_sentence_len();
+            char[] text = new char[len];
+            for (int i = 0; i < len; i++)
+                text[i] = (char)(byte)m_buf[(m_sentence_start + i) % RING_GPS_BUFSZ];
+            gtNmeaSentence sentence = new gtNmeaSentence();
+            sentence.SetSentence(new gtString(new string(text)));
+            return sentence;
+        }
     }
 }

@@ -330,5 +330,17 @@ namespace GpsToolsNET
                 v += 2 * Math.PI;
             return v * 180.0 / Math.PI;
         }
+
+        public gtNmeaSentence GetSentence()
+        {
+            if (m_sentence != null) m_sentence.AddReference();
+            return m_sentence;
+        }
+
+        public void Destroy()
+        {
+            System.GC.SuppressFinalize(this);
+            Finalize();
+        }
     }
 }

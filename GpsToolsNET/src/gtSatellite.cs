@@ -257,6 +257,16 @@ if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.Releas
 
     public void Destroy(){System.GC.SuppressFinalize(this);Finalize();}
 
+    /// <summary>
+    /// The satellite at a 1-based index, with a reference for the caller.
+    /// </summary>
+    public gtSatellite Item(short index)
+    {
+        if (m_err_num != 0) m_clear_err0();
+        gtSatellite sat = (gtSatellite)m_list.GetByIndex(index);
+        if (sat == null) m_set_err(1, "Satellite index out of range");
+        return sat;
+    }
 } /* gtSatellites */
 
     }

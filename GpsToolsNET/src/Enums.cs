@@ -1,47 +1,55 @@
 namespace GpsToolsNET
 {
-    using System.Windows.Forms;
+    public enum Algorithm
+    {
+        GAUSS = 1,
+        OBLIQUE_MERCATOR = 2,
+        TRANSVERSE_MERCATOR = 3,
+        LAMBERT_2SP = 5,
+        LAMBERT_1SP = 7,
+        STEREOGRAPHIC = 8,
+        JTSK_PROJECTION = 12
+    }
 
-    /// <summary>
-    /// Raised with the ComStatus object as sender; each public callback here takes one argument
-    /// carrying the data it reports.
-    /// </summary>
-    public delegate void OnComStatus(ComStatus sender);
+    public enum Datum
+    {
+        WGS_84 = 1,
+        ETRS_89 = 2,
+        OSGB_36 = 3,
+        CH_1903_PLUS = 4,
+        RT_90 = 5,
+        IRELAND_65 = 6,
+        FINLAND_HAYFORD = 7,
+        LUREF = 8,
+        WGS_72 = 9,
+        AGD_84 = 10,
+        GDA_94 = 11,
+        MGI = 12,
+        NZGD_49 = 13,
+        NZGD_2000 = 14,
+        NTF = 15,
+        BD_72 = 16,
+        ED_50 = 17,
+        DHDN_RAUENBERG = 18,
+        NAD_83 = 19,
+        NAD_27_US_ALASKA = 20,
+        NAD_27_US_EAST = 21,
+        NAD_27_US_CONUS = 22,
+        NAD_27_US_WEST = 23,
+        AMERSFOORT = 24,
+        ROME_40 = 25,
+        NGO_48 = 26,
+        ED_50_DENMARK = 27,
+        CUSTOM_DATUM = 28,
+        JTSK_DATUM = 29
+    }
 
-    public delegate void OnGpsFix(GpsFix sender);
-
-    public delegate void OnMovement(Movement sender);
-
-    public delegate void OnQuality(Quality sender);
-
-    public delegate void OnSatellites(Satellites sender);
-
-    public delegate void RMC(NmeaRMC sender);
-
-    /// <summary>
-    /// The void* userData is passed back unchanged to the callback, so signatures must match the
-    /// native side exactly; a mismatch corrupts the call.
-    /// </summary>
-    internal unsafe delegate void fpComStatus(void* userData, gtComStatus status);
-
-    internal unsafe delegate void fpGGA(void* userData, gtNmeaSentence sentence);
-
-    internal unsafe delegate void fpGLL(void* userData, gtNmeaSentence sentence);
-
-    /// <summary>
-    /// GGA, GLL, RMC and generic sentences share one signature taking a gtNmeaSentence.
-    /// </summary>
-    internal unsafe delegate void fpGeneric(void* userData, gtNmeaSentence sentence);
-
-    internal unsafe delegate void fpGpsFix(void* userData, gtGpsFix gpsFix);
-
-    internal unsafe delegate void fpMovement(void* userData, gtMovement movement);
-
-    internal unsafe delegate void fpQuality(void* userData, gtQuality quality);
-
-    internal unsafe delegate void fpRMC(void* userData, gtNmeaSentence sentence);
-
-    internal unsafe delegate void fpSatellites(void* userData, gtSatellites satellites);
+    public enum DistanceMethod
+    {
+        GREAT_CIRCLE_DISTANCE = 1,
+        GREAT_CIRCLE_DISTANCE_RADIANS = 2,
+        PYTHAGORAS = 3
+    }
 
     /// <summary>
     /// Values are explicit, so each grid keeps its number regardless of declaration order; reuse no
@@ -107,14 +115,5 @@ namespace GpsToolsNET
         /// Zero is the default of an unset Grid field, so an unset grid reads as NO_GRID.
         /// </summary>
         NO_GRID = 0
-    }
-
-    /// <summary>
-    /// Returns an int for ordering two gtObject instances.
-    /// </summary>
-    internal interface gtICompare
-    {
-        // Methods
-        int Compare(gtObject obj1, gtObject obj2);
     }
 }
