@@ -76,7 +76,7 @@ namespace GpsToolsNET {
                 m_org_str = null;
                 m_copy_str = null;
                 if (len > 0) {
-                    sbyte* newData = (sbyte*)Module1.@new((uint)len);
+                    sbyte* newData = (sbyte*)gtGlobals.@new((uint)len);
                     m_data = (void*)newData;
                     m_len = len;
                 }
@@ -163,7 +163,7 @@ namespace GpsToolsNET {
             if ((data != null) && (len > 0)) {
                 this.m_len = len;
                 if (copy_data) {
-                    sbyte* newData = (sbyte*)Module1.@new((uint)len);
+                    sbyte* newData = (sbyte*)gtGlobals.@new((uint)len);
                     m_data = (void*)newData;
                     sbyte* source = (sbyte*)data;
                     // Copies byte by byte, so a length of 10 copies exactly 10 bytes with no

@@ -7,7 +7,7 @@ namespace GpsToolsNET
         {
             // Handles come from a shared counter with an atomic increment, so concurrent objects
             // never get the same value. The first handle is the counter's start value plus one.
-            return gtInterlocked.Increment(ref Module1.gp);
+            return gtInterlocked.Increment(ref gtGlobals.last_handle);
         }
     }
 

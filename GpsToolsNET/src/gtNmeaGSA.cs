@@ -203,7 +203,7 @@ namespace GpsToolsNET
             m_dblVDOP = 0.0;
             // The PRN block is allocated once per object. Close only zeroes it and never frees it,
             // so m_init must run exactly once.
-            m_iArrPRN = (int*)Module1.@new(48u);
+            m_iArrPRN = (int*)gtGlobals.@new(48u);
             int vr = 0;
             do
             {

@@ -236,7 +236,7 @@ namespace GpsToolsNET
             int i;
             int length = str.Len();
             // Native buffer holding one byte per character; each character is cut to its low byte.
-            buffer = (sbyte*)Module1.@new((uint)length);
+            buffer = (sbyte*)gtGlobals.@new((uint)length);
             i = 0;
             if (0 < length)
             {
@@ -249,7 +249,7 @@ namespace GpsToolsNET
             }
 
             Write(buffer, length);
-            if (buffer != null) Module1.delete(buffer);
+            if (buffer != null) gtGlobals.delete(buffer);
         }
 
         public unsafe void Write(sbyte* buf, int len)

@@ -29,7 +29,7 @@ namespace GpsToolsNET {
             int port_handle = m_port_handle;
             if (port_handle != 0) {
                 // The handle is reset only after closing so a second Close does nothing.
-                Module1.CloseHandleXP(port_handle);
+                gtGlobals.CloseHandleXP(port_handle);
                 m_port_handle = 0;
             }
         }

@@ -455,7 +455,7 @@ namespace GpsToolsNET
 
                 // Called after the lock is released, so the device purge runs without holding the
                 // object lock.
-                Module1.PurgeCommXP(m_port_handle, flags);
+                gtGlobals.PurgeCommXP(m_port_handle, flags);
             }
         }
 

@@ -59,9 +59,9 @@ namespace GpsToolsNET
                 string error = null;
                 if (s.GetHandle() <= max_port)
                 {
-                    int handle = Module1.CreateCommXP(s.TString());
-                    if (Module1.OpenCommXP(handle, ref error)) list.Insert(s);
-                    Module1.CloseHandleXP(handle);
+                    int handle = gtGlobals.CreateCommXP(s.TString());
+                    if (gtGlobals.OpenCommXP(handle, ref error)) list.Insert(s);
+                    gtGlobals.CloseHandleXP(handle);
                 }
                 if (!Environment.HasShutdownStarted && s.ReleaseObject() == 0) s.Dispose();
             }
@@ -95,20 +95,20 @@ namespace GpsToolsNET
             string name = (_m_strPrefix != null ? _m_strPrefix.TString() : "COM") + port;
             string error = null;
             m_cs.Lock();
-            m_port_handle = Module1.CreateCommXP(name);
+            m_port_handle = gtGlobals.CreateCommXP(name);
             m_cs.Unlock();
             // The port opens at its own settings: opened at another baud rate first, it could
             // pass bytes sent at that rate.
-            if (!m_init_dcb() || !Module1.OpenCommXP(m_port_handle, ref error))
+            if (!m_init_dcb() || !gtGlobals.OpenCommXP(m_port_handle, ref error))
             {
                 if (error != null) m_set_err(1, error);
-                Module1.CloseHandleXP(m_port_handle);
+                gtGlobals.CloseHandleXP(m_port_handle);
                 m_port_handle = 0;
                 return;
             }
             m_init_timeouts();
             // What the device sent before the open belongs to no reader.
-            Module1.PurgeCommXP(m_port_handle, 12);
+            gtGlobals.PurgeCommXP(m_port_handle, 12);
 
             m_stop_ev.Reset();
             m_bIsOpened = true;
@@ -117,7 +117,7 @@ namespace GpsToolsNET
 
         private bool m_init_dcb()
         {
-            SerialPort port = Module1.GetCommXP(m_port_handle);
+            SerialPort port = gtGlobals.GetCommXP(m_port_handle);
             if (port == null) return false;
             try
             {
@@ -141,7 +141,7 @@ namespace GpsToolsNET
 
         private void m_init_timeouts()
         {
-            SerialPort port = Module1.GetCommXP(m_port_handle);
+            SerialPort port = gtGlobals.GetCommXP(m_port_handle);
             if (port == null) return;
             // The worker reads only what has arrived, so only writes can wait; 0 waits forever.
             port.WriteTimeout = m_write_timeout > 0 ? m_write_timeout : SerialPort.InfiniteTimeout;
@@ -154,7 +154,7 @@ namespace GpsToolsNET
         /// </summary>
         private unsafe void m_worker_thread()
         {
-            SerialPort port = Module1.GetCommXP(m_port_handle);
+            SerialPort port = gtGlobals.GetCommXP(m_port_handle);
             byte[] buf = new byte[1024];
             bool failed = port == null;
             while (!failed && !m_stop_ev.WaitTimeout(0))
@@ -200,7 +200,7 @@ namespace GpsToolsNET
 
             m_stop_ev.Wait();
             m_cs.Lock();
-            Module1.CloseHandleXP(m_port_handle);
+            gtGlobals.CloseHandleXP(m_port_handle);
             m_port_handle = 0;
             m_cs.Unlock();
         }

@@ -34,7 +34,7 @@ namespace GpsToolsNET
                 if (m_simple_handle != 0)
                 {
                     // The thread starts only if the native open reported no error.
-                    Module1.Simple_Open(m_simple_handle, Name.TString());
+                    gtGlobals.Simple_Open(m_simple_handle, Name.TString());
                     if (!m_check_err())
                     {
                         // Error and stop events are reset before the thread starts, so flags left
@@ -66,7 +66,7 @@ namespace GpsToolsNET
                 // The stop event is set first, so the worker takes the failed read that closing
                 // the native handle causes as a stop, not an error, and exits.
                 m_stop_ev.Set();
-                Module1.Simple_Close(m_simple_handle);
+                gtGlobals.Simple_Close(m_simple_handle);
                 m_thread.Close();
                 m_check_err();
             }
@@ -93,7 +93,7 @@ namespace GpsToolsNET
 
             if (m_simple_handle != 0)
             {
-                Module1.Simple_StartGpsGate(m_simple_handle);
+                gtGlobals.Simple_StartGpsGate(m_simple_handle);
                 m_check_err();
             }
             return;
@@ -108,7 +108,7 @@ namespace GpsToolsNET
                 // The data bytes, with their length, become a string for the native write; the
                 // temporary is released afterwards.
                 var cstr = new gtString((sbyte*)data.GetData(), data.GetLen());
-                Module1.Simple_Write(m_simple_handle, cstr.TString());
+                gtGlobals.Simple_Write(m_simple_handle, cstr.TString());
                 if (cstr != null && !Environment.HasShutdownStarted && cstr.ReleaseObject() == 0)
                     cstr.Dispose();
                 m_check_err();
@@ -169,7 +169,7 @@ namespace GpsToolsNET
             pd = default;
 
             // A timeout of -1 blocks until a line arrives or the handle is closed.
-            read_result = Module1.Simple_Read(m_simple_handle, -1, ref pd) ? 1 : 0;
+            read_result = gtGlobals.Simple_Read(m_simple_handle, -1, ref pd) ? 1 : 0;
             // A stop requested during the first read skips the loop entirely.
             if (!m_stop_ev.WaitTimeout(0))
             {
@@ -194,7 +194,7 @@ namespace GpsToolsNET
                     if (str != null && !Environment.HasShutdownStarted && str.ReleaseObject() == 0)
                         str.Dispose();
 
-                    read_result = Module1.Simple_Read(m_simple_handle, -1, ref pd) ? 1 : 0;
+                    read_result = gtGlobals.Simple_Read(m_simple_handle, -1, ref pd) ? 1 : 0;
                     if (m_stop_ev.WaitTimeout(0))
                     {
                         stopped = true;
@@ -220,11 +220,11 @@ namespace GpsToolsNET
             gtString str;
             // A non-zero native error is copied into this object and reported as true; otherwise
             // any old error is cleared.
-            var num = Module1.Error_ErrNum(m_error_handle);
+            var num = gtGlobals.Error_ErrNum(m_error_handle);
             if (num != 0)
             {
                 var ppsz = new IntPtr(0);
-                Module1.Error_ErrDesc(m_error_handle, ref ppsz);
+                gtGlobals.Error_ErrDesc(m_error_handle, ref ppsz);
                 str = new gtString(Marshal.PtrToStringUni(ppsz));
                 m_set_err(num, str.CharString());
                 if (str != null && !Environment.HasShutdownStarted && str.ReleaseObject() == 0)

@@ -2,7 +2,7 @@ using System;
 
 namespace GpsToolsNET
 {
-    // The construction of gtSimple: its connection and error handles come from Module1, which
+    // The construction of gtSimple: its connection and error handles come from gtGlobals, which
     // binds the connection to the error handle that m_check_err reads.
     internal partial class gtSimple
     {
@@ -11,8 +11,8 @@ namespace GpsToolsNET
             var release = false;
             try
             {
-                m_error_handle = Module1.Error_Create();
-                m_simple_handle = Module1.Simple_Create(m_error_handle);
+                m_error_handle = gtGlobals.Error_Create();
+                m_simple_handle = gtGlobals.Simple_Create(m_error_handle);
                 m_read_list = new gtFifoList();
                 m_owner_read_ev = new gtEvent();
                 m_error_ev = new gtEvent();

@@ -452,7 +452,7 @@ namespace GpsToolsNET
                 
                 len = (short)m_pString.Length;
                 // Allocates length+1 bytes so the terminating zero fits.
-                void *t = global::Module1.@new((uint)(len + 1));
+                void *t = gtGlobals.@new((uint)(len + 1));
                 m_char_string = (sbyte *)t;
                 
                 m_char_string[len] = 0;

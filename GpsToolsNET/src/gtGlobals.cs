@@ -5,9 +5,9 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Global helpers of the library: the handle counter and the unmanaged allocator.
 /// </summary>
-internal static partial class Module1
+internal static partial class gtGlobals
 {
-    public static int gp;
+    public static int last_handle;
 
     public static unsafe void* @new(uint size)
     {
@@ -22,11 +22,11 @@ internal static partial class Module1
     private static readonly Dictionary<int, object> m_handles = new Dictionary<int, object>();
 
     /// <summary>
-    /// The handle table of the serial and GpsGate calls: a new handle for o, from the counter gp.
+    /// The handle table of the serial and GpsGate calls: a new handle for o, from last_handle.
     /// </summary>
     private static int m_handle_add(object o)
     {
-        int h = System.Threading.Interlocked.Increment(ref gp);
+        int h = System.Threading.Interlocked.Increment(ref last_handle);
         lock (m_handles) m_handles[h] = o;
         return h;
     }

@@ -5,7 +5,7 @@ using System.IO.Ports;
 /// The serial calls of the library over System.IO.Ports: a port handle is a key into a table of
 /// open SerialPort objects, and 0 is no port.
 /// </summary>
-internal static partial class Module1
+internal static partial class gtGlobals
 {
     /// <summary>
     /// A handle for the port by name ("COM7"), not yet open, so that it opens with its settings.

@@ -10,7 +10,7 @@ using System.Text;
 /// GPSGATE_HOST (default 127.0.0.1) and GPSGATE_PORT (default 20175). A connection handle is bound
 /// to an error handle, which keeps the outcome of the last call on the connection.
 /// </summary>
-internal static partial class Module1
+internal static partial class gtGlobals
 {
     private class GateError
     {
