@@ -107,4 +107,13 @@ namespace GpsToolsNET
             return cr;
         }
     }
+
+    /// <summary>
+    /// A complex number for gtNzmg: the real part, then the imaginary part.
+    /// </summary>
+    internal struct nz_complex
+    {
+        public double real;
+        public double imag;
+    }
 }

@@ -546,4 +546,23 @@ namespace GpsToolsNET
             Finalize();
         }
     }
+
+    /// <summary>
+    /// A re-entrant lock for one object's critical section.
+    /// </summary>
+    internal class gtCriticalSection
+    {
+        private readonly object m_sync = new object();
+        public void Lock() { System.Threading.Monitor.Enter(m_sync); }
+        public void Unlock() { System.Threading.Monitor.Exit(m_sync); }
+    }
+
+    internal struct OVERLAPPED
+    {
+        public int Internal;
+        public int InternalHigh;
+        public int Offset;
+        public int OffsetHigh;
+        public IntPtr hEvent;
+    }
 }
