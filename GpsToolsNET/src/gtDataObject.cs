@@ -15,7 +15,7 @@ namespace GpsToolsNET {
         /// the string alive while m_data points into it.
         /// </summary>
         public unsafe gtDataObject(gtString a) {
-            bool i = false;
+            bool done = false;
             try {
                 m_data = null;
                 m_len = 0;
@@ -40,12 +40,12 @@ namespace GpsToolsNET {
                     sbyte* pStr = a.CharString();
                     m_data = (void*)pStr;
                 }
-                i = true;
+                done = true;
             }
             finally {
                 // If any step above throws, the partly built object is released before the
                 // exception leaves the constructor.
-                if (!i) {
+                if (!done) {
                     Destroy();
                 }
             }
@@ -54,13 +54,13 @@ namespace GpsToolsNET {
         /// With copy_data false the buffer stays owned by the caller and must outlive this object.
         /// </summary>
         public unsafe gtDataObject(void* data, int len, [MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool copy_data) {
-            bool a = false;
+            bool done = false;
             try {
                 m_init_data(data, len, copy_data);
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }
@@ -69,7 +69,7 @@ namespace GpsToolsNET {
         /// A zero or negative length leaves an empty object with a null buffer and length 0.
         /// </summary>
         public unsafe gtDataObject(int len) {
-            bool b = false;
+            bool done = false;
             try {
                 m_data = null;
                 m_len = 0;
@@ -80,22 +80,22 @@ namespace GpsToolsNET {
                     m_data = (void*)newData;
                     m_len = len;
                 }
-                b = true;
+                done = true;
             }
             finally {
-                if (!b) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public unsafe gtDataObject(void* data, int len) {
-            bool a = false;
+            bool done = false;
             try {
                 m_init_data(data, len, true);
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }

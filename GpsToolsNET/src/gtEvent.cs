@@ -13,7 +13,7 @@ namespace GpsToolsNET
         public gtEvent(int source_handle, int type)
         {
            
-            bool ret = false;
+            bool done = false;
             try
             {
                 m_source = 0; m_type = 0;
@@ -21,11 +21,11 @@ namespace GpsToolsNET
                 m_event = aw;
                 m_source = source_handle;
                 m_type = type;
-                ret = true;
+                done = true;
             }
             finally
             {
-                if (false == ret)
+                if (false == done)
                     Destroy();
             }
             
@@ -36,16 +36,16 @@ namespace GpsToolsNET
         /// </summary>
         public gtEvent()
         {
-            bool ret = false;
+            bool done = false;
             try
             {
                 m_source = 0; m_type = 0;
                 m_event = new ManualResetEvent(false);
-                ret = true;
+                done = true;
             }
             finally
             {
-                if (false == ret)
+                if (false == done)
                     Destroy();
             }
         }

@@ -10,15 +10,15 @@ namespace GpsToolsNET
         gtLinkedList m_events;
         public gtEventList()
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_events = new gtLinkedList();
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         public override void Close()

@@ -8,13 +8,13 @@ namespace GpsToolsNET {
     internal class gtFifoList: gtObject {
         private gtLinkedList m_listLinked;
         public gtFifoList() {
-            bool a = false;
+            bool done = false;
             try {
                 m_listLinked = new gtLinkedList();
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }

@@ -17,7 +17,7 @@ namespace GpsToolsNET
         Control m_sync_control;
         public gtFormSync()
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_sync_list = new gtLinkedList();
@@ -25,11 +25,11 @@ namespace GpsToolsNET
                 m_dummy_param = new gtObject();
                 m_sync_control = null;
                 m_is_opened = false;
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         public override void Close()

@@ -16,7 +16,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtMessage(gtObject src, gtObject param, int msg_id)
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_source = null;
@@ -42,26 +42,26 @@ namespace GpsToolsNET
                 }
                 m_param = param;
                 m_message_id = msg_id;
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         public gtMessage()
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_source = null;
                 m_param = null;
                 m_message_id = 0;
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         public override void Close()

@@ -26,29 +26,29 @@ namespace GpsToolsNET
         /// </summary>
         public gtNmeaRMC(gtNmeaSentence p_sentence, short datum_inx)
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_init();
                 SetSentence(p_sentence, datum_inx);
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         public gtNmeaRMC()
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_init();
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         /// <summary>

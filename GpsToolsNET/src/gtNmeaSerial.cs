@@ -36,7 +36,7 @@ namespace GpsToolsNET
 
         public gtNmeaSerial()
         {
-            var release = false;
+            var done = false;
             try
             {
                 m_nmea_parser = null;
@@ -53,11 +53,11 @@ namespace GpsToolsNET
                 m_read_list = new gtFifoList();
                 m_checksum_mandatory = true;
 
-                release = true;
+                done = true;
             }
             finally
             {
-                if (!release) CleanupObject();
+                if (!done) CleanupObject();
             }
         }
 

@@ -13,17 +13,17 @@ namespace GpsToolsNET
         double m_PDOP;
         public gtQuality()
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_HDOP = 0;
                 m_VDOP = 0;
                 m_PDOP = 0;
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         /// <summary>
@@ -32,7 +32,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtQuality(gtQuality a)
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 if (a.m_err_num != 0) a.m_clear_err0();
@@ -44,11 +44,11 @@ namespace GpsToolsNET
                 if (a.m_err_num != 0) a.m_clear_err0();
                 double n3 = a.m_PDOP;
                 m_PDOP = n3;
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         /// <summary>
@@ -57,7 +57,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtQuality(gtNmeaSentence p_sentence)
         {
-            bool failed = false;
+            bool done = false;
             try
             {
                 m_PDOP = 0;
@@ -65,15 +65,15 @@ namespace GpsToolsNET
                 m_HDOP = 0;
                 // The flag is set before returning early, so skipping a sentence that is not a
                 // quality sentence does not dispose the object.
-                if (p_sentence.GetCmd() != nmea_quality) { failed = true; return; }
+                if (p_sentence.GetCmd() != nmea_quality) { done = true; return; }
                 { gtString v_to_dereference = p_sentence.GetField(16); if (v_to_dereference != null) { m_HDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
                 { gtString v_to_dereference = p_sentence.GetField(17); if (v_to_dereference != null) { m_VDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
                 { gtString v_to_dereference = p_sentence.GetField(15); if (v_to_dereference != null) { m_PDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
-                failed = true;
+                done = true;
             }
             finally
             {
-                if (!failed) Dispose();
+                if (!done) Dispose();
             }
         }
         public double GetHDOP()

@@ -9,13 +9,13 @@ namespace GpsToolsNET {
         /// </summary>
         private RegistryKey m_hkey;
         public gtRegKey(RegistryKey hkey) {
-            bool a = false;
+            bool done = false;
             try {
                 m_hkey = hkey;
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }

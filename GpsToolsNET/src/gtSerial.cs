@@ -11,13 +11,13 @@ namespace GpsToolsNET {
         /// </summary>
         private static bool m_bWinCE = false;
         public gtSerial() {
-            bool a = false;
+            bool done = false;
             try {
                 m_port_handle = 0;
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }

@@ -287,20 +287,20 @@ namespace GpsToolsNET
         /// </summary>
         public gtSerialEx(gtISerialCallback serialCallback)
         {
-            var release = false;
+            var done = false;
             try
             {
                 m_init();
                 m_bUseCallbacks = true;
                 m_serialCallback = serialCallback;
 
-                release = true;
+                done = true;
             }
             finally
             {
                 // If initialisation throws, the partly built object is cleaned up before the
                 // exception leaves the constructor.
-                if (!release) CleanupObject();
+                if (!done) CleanupObject();
             }
         }
 
@@ -310,7 +310,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtSerialEx()
         {
-            var release = false;
+            var done = false;
             try
             {
                 m_init();
@@ -322,11 +322,11 @@ namespace GpsToolsNET
                 m_written_fifo = new gtFifoList();
                 m_status_fifo = new gtFifoList();
 
-                release = true;
+                done = true;
             }
             finally
             {
-                if (!release) CleanupObject();
+                if (!done) CleanupObject();
             }
         }
 

@@ -8,7 +8,7 @@ namespace GpsToolsNET
     {
         public gtSimple()
         {
-            var release = false;
+            var done = false;
             try
             {
                 m_error_handle = gtGlobals.Error_Create();
@@ -21,11 +21,11 @@ namespace GpsToolsNET
                 m_is_opened = false;
                 m_multithreading = false;
 
-                release = true;
+                done = true;
             }
             finally
             {
-                if (!release) CleanupObject();
+                if (!done) CleanupObject();
             }
         }
     }

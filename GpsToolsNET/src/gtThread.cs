@@ -10,16 +10,16 @@ namespace GpsToolsNET {
         private gtObject m_param;
         private bool m_running;
         public gtThread() {
-            bool a = false;
+            bool done = false;
             try {
                 m_callback = null;
                 m_param = null;
                 m_running = false;
                 m_native_thread = null;
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }

@@ -15,7 +15,7 @@ namespace GpsToolsNET {
         /// Deep copy: strings and data buffers are duplicated, not shared with the source.
         /// </summary>
         public unsafe gtVariant(gtVariant a) {
-            bool ah = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -80,16 +80,16 @@ namespace GpsToolsNET {
                         break;
                     }
                 }
-                ah = true;
+                done = true;
             }
             finally {
-                if (!ah) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public gtVariant([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool a) {
-            bool b = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -101,16 +101,16 @@ namespace GpsToolsNET {
                 Close();
                 m_type = 5;
                 m_bool = a;
-                b = true;
+                done = true;
             }
             finally {
-                if (!b) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public gtVariant(gtString a) {
-            bool b = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -119,16 +119,16 @@ namespace GpsToolsNET {
                 m_bool = false;
                 m_type = 0;
                 SetString(a);
-                b = true;
+                done = true;
             }
             finally {
-                if (!b) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public unsafe gtVariant(sbyte* a) {
-            bool b = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -137,16 +137,16 @@ namespace GpsToolsNET {
                 m_bool = false;
                 m_type = 0;
                 SetString(a);
-                b = true;
+                done = true;
             }
             finally {
-                if (!b) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public gtVariant(gtDataObject a) {
-            bool ak = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -155,16 +155,16 @@ namespace GpsToolsNET {
                 m_bool = false;
                 m_type = 0;
                 SetDataObject(a);
-                ak = true;
+                done = true;
             }
             finally {
-                if (!ak) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public gtVariant(double a) {
-            bool b = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -175,16 +175,16 @@ namespace GpsToolsNET {
                 Close();
                 m_type = 3;
                 m_double = a;
-                b = true;
+                done = true;
             }
             finally {
-                if (!b) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public gtVariant(int a) {
-            bool b = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -195,16 +195,16 @@ namespace GpsToolsNET {
                 Close();
                 m_type = 2;
                 m_int = a;
-                b = true;
+                done = true;
             }
             finally {
-                if (!b) {
+                if (!done) {
                     Destroy();
                 }
             }
         }
         public gtVariant() {
-            bool a = false;
+            bool done = false;
             try {
                 m_string = null;
                 m_data = null;
@@ -212,10 +212,10 @@ namespace GpsToolsNET {
                 m_int = 0;
                 m_bool = false;
                 m_type = 0;
-                a = true;
+                done = true;
             }
             finally {
-                if (!a) {
+                if (!done) {
                     Destroy();
                 }
             }
