@@ -7,9 +7,9 @@ namespace GpsToolsNET
         private gtNmeaRMC m_pNmeaRMC;
         public double GroundSpeed(short frm)
         {
-            var functionReturnValue = m_pNmeaRMC.GetGroundSpeed(frm);
+            var value = m_pNmeaRMC.GetGroundSpeed(frm);
             m_check_err();
-            return functionReturnValue;
+            return value;
         }
         public Position Position
         {
@@ -27,9 +27,9 @@ namespace GpsToolsNET
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var functionReturnValue = m_pNmeaRMC.GetValid();
+                var value = m_pNmeaRMC.GetValid();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public DateTime UTC
@@ -61,18 +61,18 @@ namespace GpsToolsNET
         {
             get
             {
-                var functionReturnValue = m_pNmeaRMC.GetHeading();
+                var value = m_pNmeaRMC.GetHeading();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public double MagneticVariation
         {
             get
             {
-                var functionReturnValue = m_pNmeaRMC.GetMagneticVariation();
+                var value = m_pNmeaRMC.GetMagneticVariation();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
 

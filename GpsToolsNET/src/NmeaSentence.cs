@@ -39,9 +39,9 @@ namespace GpsToolsNET
         {
             get
             {
-                var functionReturnValue = m_pNmeaSentence.GetCount();
+                var value = m_pNmeaSentence.GetCount();
                 m_check_error();
-                return functionReturnValue;
+                return value;
             }
         }
 

@@ -8,27 +8,27 @@ namespace GpsToolsNET
         {
             get
             {
-                var functionReturnValue = m_pQuality.GetHDOP();
+                var value = m_pQuality.GetHDOP();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public double VDOP
         {
             get
             {
-                var functionReturnValue = m_pQuality.GetVDOP();
+                var value = m_pQuality.GetVDOP();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public double PDOP
         {
             get
             {
-                var functionReturnValue = m_pQuality.GetPDOP();
+                var value = m_pQuality.GetPDOP();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
 

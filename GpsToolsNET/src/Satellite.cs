@@ -10,36 +10,36 @@ namespace GpsToolsNET
             {
                 // The wrapped handle is narrowed to short. The value is truncated if it is larger
                 // than 32767.
-                var functionReturnValue = (short)m_pSatellite.GetHandle();
+                var value = (short)m_pSatellite.GetHandle();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public short SNR
         {
             get
             {
-                var functionReturnValue = m_pSatellite.GetSNR();
+                var value = m_pSatellite.GetSNR();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public short Elevation
         {
             get
             {
-                var functionReturnValue = m_pSatellite.GetElevation();
+                var value = m_pSatellite.GetElevation();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
         public short Azimuth
         {
             get
             {
-                var functionReturnValue = m_pSatellite.GetAzimuth();
+                var value = m_pSatellite.GetAzimuth();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
 
@@ -48,9 +48,9 @@ namespace GpsToolsNET
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var functionReturnValue = m_pSatellite.GetUsedForFix();
+                var value = m_pSatellite.GetUsedForFix();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
 
@@ -75,9 +75,9 @@ namespace GpsToolsNET
         {
             get
             {
-                var functionReturnValue = m_pSatellites.GetCount();
+                var value = m_pSatellites.GetCount();
                 m_check_err();
-                return functionReturnValue;
+                return value;
             }
         }
 

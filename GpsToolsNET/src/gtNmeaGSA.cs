@@ -73,13 +73,11 @@ namespace GpsToolsNET
         }
         public int GetFixType()
         {
-            int functionReturnValue;
             if (m_err_num != 0)
             {
                 m_clear_err0();
             }
-            functionReturnValue = m_iFixType;
-            return functionReturnValue;
+            return m_iFixType;
         }
         public void SetPDOP(double v)
         {
@@ -91,13 +89,11 @@ namespace GpsToolsNET
         }
         public double GetPDOP()
         {
-            double functionReturnValue;
             if (m_err_num != 0)
             {
                 m_clear_err0();
             }
-            functionReturnValue = m_dblPDOP;
-            return functionReturnValue;
+            return m_dblPDOP;
         }
         public void SetHDOP(double v)
         {
@@ -109,13 +105,11 @@ namespace GpsToolsNET
         }
         public double GetHDOP()
         {
-            double functionReturnValue;
             if (m_err_num != 0)
             {
                 m_clear_err0();
             }
-            functionReturnValue = m_dblHDOP;
-            return functionReturnValue;
+            return m_dblHDOP;
         }
         public void SetVDOP(double v)
         {
@@ -127,28 +121,26 @@ namespace GpsToolsNET
         }
         public double GetVDOP()
         {
-            double functionReturnValue;
             if (m_err_num != 0)
             {
                 m_clear_err0();
             }
-            functionReturnValue = m_dblVDOP;
-            return functionReturnValue;
+            return m_dblVDOP;
         }
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public unsafe bool IsSatelliteUsedForFix(int iPRN)
         {
             int vr;
-            bool functionReturnValue = false;
+            bool found = false;
             // The unsigned compare accepts only 1 to 99 in one test. A value of zero or less wraps
             // to a large number and is rejected.
             if ((uint)(iPRN - 1) <= (uint)98)
             {
                 vr = 0;
                 // The search stops at the first match, or after the 12th slot at byte offset 44.
-                while (!functionReturnValue)
+                while (!found)
                 {
-                    functionReturnValue = *(int*)((byte*)m_iArrPRN + vr) == iPRN;
+                    found = *(int*)((byte*)m_iArrPRN + vr) == iPRN;
                     vr = vr + 4;
                     if (vr >= 48)
                     {
@@ -156,7 +148,7 @@ namespace GpsToolsNET
                     }
                 }
             }
-            return functionReturnValue;
+            return found;
         }
         public unsafe void SetSentence(gtNmeaSentence a)
         {

@@ -84,9 +84,8 @@ namespace GpsToolsNET
             // The east and north components are combined into one ground speed; dividing by
             // 0.514443419594720 stores it in knots, the unit every getter and setter here converts
             // from. Example: east 3, north 4 gives 5 in the input unit, stored as about 9.719.
-            double vr = Math.Sqrt(east * east + north * north);
-            double v = vr / 0.514443419594720;
-            m_ground_speed = v;
+            double speed = Math.Sqrt(east * east + north * north);
+            m_ground_speed = speed / 0.514443419594720;
             m_sentence_dirty = true;
             // With no movement Atan2 has no meaningful direction, so the heading is reset to zero
             // instead of being computed.
@@ -103,45 +102,43 @@ namespace GpsToolsNET
                 // This turns the math angle, counted anticlockwise from east, into a compass
                 // bearing, counted clockwise from north. Example: east 0, north 1 gives pi/2 -
                 // pi/2 = 0, due north; east 1, north 0 gives pi/2, which is 90 degrees.
-                double vtr = 1.5707963267948966 - Math.Atan2(north, east);
+                double bearing = Math.PI / 2 - Math.Atan2(north, east);
                 // Atan2 can return up to pi, so the difference can fall below zero; adding 2*pi
                 // keeps the bearing within 0 to 360 degrees. Example: east -1, north 0 gives pi/2
                 // - pi = -pi/2, which wraps to 3*pi/2, or 270 degrees.
-                if (vtr < 0.0)
+                if (bearing < 0.0)
                 {
-                    vtr = vtr + 6.283185307179586;
+                    bearing = bearing + 2 * Math.PI;
                 }
-                double rv = vtr * 180.0 / 3.141592653589793;
-                if (m_heading != rv)
+                double degrees = bearing * 180.0 / Math.PI;
+                if (m_heading != degrees)
                 {
-                    m_heading = rv;
+                    m_heading = degrees;
                     m_sentence_dirty = true;
                 }
             }
         }
         public double GetGroundSpeed(int frm)
         {
-            double functionReturnValue;
-            double v;
-            v = m_ground_speed;
-            double vr = v;
+            double knots;
+            knots = m_ground_speed;
+            double speed = knots;
             // The stored value is in knots. Code 1 multiplies by 0.5144 (metres per second), 2 by
             // 1.852 (kilometres per hour) and 3 by 1.1508 (miles per hour). Code 0 and any unknown
             // code return the raw knots value.
             switch (frm)
             {
                 case 1:
-                    vr = v * 0.514443419594720;
+                    speed = knots * 0.514443419594720;
                     break;
                 case 2:
-                    vr = v * 1.85199631054099;
+                    speed = knots * 1.85199631054099;
                     break;
                 case 3:
-                    vr = v * 1.1507771555;
+                    speed = knots * 1.1507771555;
                     break;
             }
-            functionReturnValue = vr;
-            return functionReturnValue;
+            return speed;
         }
         public void SetGroundSpeed(double speed, int frm)
         {
@@ -206,9 +203,9 @@ namespace GpsToolsNET
         public void SetSentence(gtNmeaSentence sentence)
         {
             gtNmeaSentence s;
-            // Only a sentence whose command id is 6 is accepted. Any other sentence, or null,
-            // leaves the current state unchanged.
-            if ((sentence != null) && (sentence.GetCmd() == 6))
+            // Only a VTG sentence is accepted. Any other sentence, or null, leaves the current state
+            // unchanged.
+            if ((sentence != null) && (sentence.GetCmd() == (short)NMEA_CMD.NMEA_CMD_VTG))
             {
                 // The new sentence gets its reference before the old one is released. This keeps
                 // it alive when the same object is passed in again.
@@ -230,9 +227,8 @@ namespace GpsToolsNET
                 so = sentence.GetField(2);
                 if (so != null)
                 {
-                    // Field 2 is valid only when its first character is 84, ASCII 'T'.
-                    bool vv = so.GetChar(0) == 84;
-                    m_valid = vv;
+                    // Field 2 is valid only when its first character is 'T'.
+                    m_valid = so.GetChar(0) == 'T';
                     // Every field string returned by GetField is released once it has been read.
                     // It is freed when the count reaches zero, except during shutdown, when
                     // finalization order makes the release unreliable.
@@ -285,23 +281,23 @@ namespace GpsToolsNET
         public override gtString GetString()
         {
             gtNmeaSentence s;
-            gtString functionReturnValue;
+            gtString text;
             // The sentence obtained here is released after the text is taken from it.
             // GetSentence(true) is used here, while the public Sentence property passes false.
             s = GetSentence();
             if (s != null)
             {
-                functionReturnValue = s.GetSentence(true);
+                text = s.GetSentence(true);
             }
             else
             {
-                functionReturnValue = null;
+                text = null;
             }
             if ((s != null) && (!System.Environment.HasShutdownStarted) && (s.ReleaseObject() == 0))
             {
                 s.Destroy();
             }
-            return functionReturnValue;
+            return text;
         }
         private void m_init()
         {
@@ -318,12 +314,12 @@ namespace GpsToolsNET
         /// </summary>
         private double m_trig_to_bearing(double v)
         {
-            v = 1.5707963267948966 - v;
+            v = Math.PI / 2 - v;
             if (v < 0.0)
             {
-                v = v + 6.283185307179586;
+                v = v + 2 * Math.PI;
             }
-            return v * 180.0 / 3.141592653589793;
+            return v * 180.0 / Math.PI;
         }
         public void Destroy()
         {

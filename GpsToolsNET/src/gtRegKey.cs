@@ -37,9 +37,9 @@ namespace GpsToolsNET {
         /// Hands the key to the caller, who then owns it; a later Close here no longer affects it.
         /// </summary>
         public RegistryKey Detach() {
-            RegistryKey x_1 = m_hkey;
+            RegistryKey key = m_hkey;
             m_hkey = null;
-            return x_1;
+            return key;
         }
         /// <summary>
         /// The key held before is closed first.
@@ -49,64 +49,64 @@ namespace GpsToolsNET {
             m_hkey = hkey;
         }
         public unsafe gtRegKey CreateSubKey(sbyte* key_name) {
-            gtString tmp_1 = new gtString(key_name);
-            gtRegKey x_3 = CreateSubKey(tmp_1);
-            if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                tmp_1.Destroy();
+            gtString name = new gtString(key_name);
+            gtRegKey result = CreateSubKey(name);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
-            return x_3;
+            return result;
         }
         public unsafe void DeleteSubKey(sbyte* key_name) {
-            gtString tmp_2 = new gtString(key_name);
-            DeleteSubKey(tmp_2);
-            if (tmp_2 != null && !System.Environment.HasShutdownStarted && tmp_2.ReleaseObject() == 0) {
-                tmp_2.Destroy();
+            gtString name = new gtString(key_name);
+            DeleteSubKey(name);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
         }
         /// <summary>
         /// Deletes the key with all its subkeys.
         /// </summary>
         public unsafe void DeleteSubKeyTree(sbyte* key_name) {
-            gtString tmp_1 = new gtString(key_name);
-            DeleteSubKeyTree(tmp_1);
-            if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                tmp_1.Destroy();
+            gtString name = new gtString(key_name);
+            DeleteSubKeyTree(name);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
         }
         public unsafe void DeleteValue(sbyte* value_name) {
-            gtString tmp_3 = new gtString(value_name);
-            DeleteValue(tmp_3);
-            if (tmp_3 != null && !System.Environment.HasShutdownStarted && tmp_3.ReleaseObject() == 0) {
-                tmp_3.Destroy();
+            gtString name = new gtString(value_name);
+            DeleteValue(name);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
         }
         public unsafe gtVariant GetValue(sbyte* value_name) {
-            gtString tmp_3 = new gtString(value_name);
-            gtVariant x_13 = GetValue(tmp_3);
-            if (tmp_3 != null && !System.Environment.HasShutdownStarted && tmp_3.ReleaseObject() == 0) {
-                tmp_3.Destroy();
+            gtString name = new gtString(value_name);
+            gtVariant result = GetValue(name);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
-            return x_13;
+            return result;
         }
         public gtRegKey OpenSubKey(gtString key_name) {
             // Opens writable by default.
             return OpenSubKey(key_name, false);
         }
         public unsafe gtRegKey OpenSubKey(sbyte* key_name, [MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool read_only) {
-            gtString tmp_1 = new gtString(key_name);
-            gtRegKey x_4 = OpenSubKey(tmp_1, read_only);
-            if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                tmp_1.Destroy();
+            gtString name = new gtString(key_name);
+            gtRegKey result = OpenSubKey(name, read_only);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
-            return x_4;
+            return result;
         }
         public unsafe gtRegKey OpenSubKey(sbyte* key_name) {
-            gtString tmp_2 = new gtString(key_name);
-            gtRegKey x_4 = OpenSubKey(tmp_2, false);
-            if (tmp_2 != null && !System.Environment.HasShutdownStarted && tmp_2.ReleaseObject() == 0) {
-                tmp_2.Destroy();
+            gtString name = new gtString(key_name);
+            gtRegKey result = OpenSubKey(name, false);
+            if (name != null && !System.Environment.HasShutdownStarted && name.ReleaseObject() == 0) {
+                name.Destroy();
             }
-            return x_4;
+            return result;
         }
         public void CopyKey(gtRegKey src_key) {
             CopyKey(src_key, false);

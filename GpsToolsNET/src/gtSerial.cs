@@ -35,14 +35,14 @@ namespace GpsToolsNET {
         }
         [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public bool IsOpened() {
-            bool tmp_4;
+            bool opened;
             if (m_port_handle == 0) {
-                tmp_4 = false;
+                opened = false;
             }
             else {
-                tmp_4 = true;
+                opened = true;
             }
-            return tmp_4;
+            return opened;
         }
         /// <summary>
         /// Accepts only this fixed list; 0 is allowed here as well.
@@ -75,14 +75,14 @@ namespace GpsToolsNET {
         /// </summary>
         [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public static bool ValidPort(int port) {
-            bool returnValue_13;
+            bool valid;
             if (m_bWinCE) {
-                returnValue_13 = port <= 9 && port >= 0;
+                valid = port <= 9 && port >= 0;
             }
             else {
-                returnValue_13 = port <= 256 && port > 0;
+                valid = port <= 256 && port > 0;
             }
-            return returnValue_13;
+            return valid;
         }
         public static gtLinkedList GetPorts([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDescription, int iPortMask, gtString strPrefix) {
             return GetPorts(bDescription, iPortMask, strPrefix, null);
@@ -101,14 +101,14 @@ namespace GpsToolsNET {
         /// ValidPort accepts.
         /// </summary>
         public static gtLinkedList GetFreePorts() {
-            gtLinkedList returnValue_15;
+            gtLinkedList ports;
             if (m_bWinCE) {
-                returnValue_15 = GetFreePorts(9);
+                ports = GetFreePorts(9);
             }
             else {
-                returnValue_15 = GetFreePorts(32);
+                ports = GetFreePorts(32);
             }
-            return returnValue_15;
+            return ports;
         }
         public static void SetWinCETestMode([MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool v) {
             gtSerial.m_bWinCE = v;

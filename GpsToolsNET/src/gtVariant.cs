@@ -24,59 +24,56 @@ namespace GpsToolsNET {
                 m_bool = false;
                 m_type = 0;
                 if (a != null) {
-                    gtString tmp_1;
-                    gtString x_3;
-                    gtDataObject r_tmp_1;
-                    gtDataObject bv_2;
+                    gtString str_copy;
+                    gtString src_str;
+                    gtDataObject data_copy;
+                    gtDataObject src_data;
                     // Codes are shifted by one, so case 0 is type 1 (string) and case 3 is type 4
                     // (data).
                     switch (a.m_type - 1) {
                     case 0:
-                        x_3 = a.GetString();
-                        if (x_3 != null) {
-                            tmp_1 = new gtString(x_3);
+                        src_str = a.GetString();
+                        if (src_str != null) {
+                            str_copy = new gtString(src_str);
                         }
                         else {
-                            tmp_1 = null;
+                            str_copy = null;
                         }
-                        SetString(tmp_1);
+                        SetString(str_copy);
                         // The temporary and the reference handed out by the getter are both
                         // released here, leaving only the reference taken by SetString.
-                        if (tmp_1 != null && !System.Environment.HasShutdownStarted && tmp_1.ReleaseObject() == 0) {
-                            tmp_1.Destroy();
+                        if (str_copy != null && !System.Environment.HasShutdownStarted && str_copy.ReleaseObject() == 0) {
+                            str_copy.Destroy();
                         }
-                        if (x_3 != null && !System.Environment.HasShutdownStarted && x_3.ReleaseObject() == 0) {
-                            x_3.Destroy();
+                        if (src_str != null && !System.Environment.HasShutdownStarted && src_str.ReleaseObject() == 0) {
+                            src_str.Destroy();
                         }
                         break;
                     case 1:
-                        int x_5 = a.m_int;
-                        SetInt(x_5);
+                        SetInt(a.m_int);
                         break;
                     case 2:
-                        double x_7 = a.m_double;
-                        SetDouble(x_7);
+                        SetDouble(a.m_double);
                         break;
                     case 3:
-                        bv_2 = a.GetDataObject();
-                        if (bv_2 != null) {
+                        src_data = a.GetDataObject();
+                        if (src_data != null) {
                             // Copying overload, so the new variant owns its own bytes.
-                            r_tmp_1 = new gtDataObject(bv_2.GetData(), bv_2.GetLength());
+                            data_copy = new gtDataObject(src_data.GetData(), src_data.GetLength());
                         }
                         else {
-                            r_tmp_1 = null;
+                            data_copy = null;
                         }
-                        SetDataObject(r_tmp_1);
-                        if (bv_2 != null && !System.Environment.HasShutdownStarted && bv_2.ReleaseObject() == 0) {
-                            bv_2.Destroy();
+                        SetDataObject(data_copy);
+                        if (src_data != null && !System.Environment.HasShutdownStarted && src_data.ReleaseObject() == 0) {
+                            src_data.Destroy();
                         }
-                        if (r_tmp_1 != null && !System.Environment.HasShutdownStarted && r_tmp_1.ReleaseObject() == 0) {
-                            r_tmp_1.Destroy();
+                        if (data_copy != null && !System.Environment.HasShutdownStarted && data_copy.ReleaseObject() == 0) {
+                            data_copy.Destroy();
                         }
                         break;
                     case 4:
-                        bool y_7 = a.m_bool;
-                        SetBool(y_7);
+                        SetBool(a.m_bool);
                         break;
                     }
                 }
@@ -231,18 +228,18 @@ namespace GpsToolsNET {
             // cleanup to the finalizers.
             if (m_string != null && !System.Environment.HasShutdownStarted) {
                 if (m_string.ReleaseObject() == 0) {
-                    gtString returnValue_11 = m_string;
-                    if (returnValue_11 != null) {
-                        returnValue_11.Destroy();
+                    gtString obj = m_string;
+                    if (obj != null) {
+                        obj.Destroy();
                     }
                 }
                 m_string = null;
             }
             if (m_data != null && !System.Environment.HasShutdownStarted) {
                 if (m_data.ReleaseObject() == 0) {
-                    gtDataObject returnValue_12 = m_data;
-                    if (returnValue_12 != null) {
-                        returnValue_12.Destroy();
+                    gtDataObject obj = m_data;
+                    if (obj != null) {
+                        obj.Destroy();
                     }
                 }
                 m_data = null;
@@ -254,46 +251,45 @@ namespace GpsToolsNET {
         /// Values of different types never compare equal; two empty variants do.
         /// </summary>
         [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-        public bool Compare(gtVariant var) {
-            bool returnValue_13 = false;
-            if (var != null) {
-                int tmp1_1 = m_type;
-                if (tmp1_1 == var.m_type) {
-                    gtString tmp_2;
-                    gtString x_12;
-                    switch (tmp1_1) {
+        public bool Compare(gtVariant other) {
+            bool result = false;
+            if (other != null) {
+                if (m_type == other.m_type) {
+                    gtString str;
+                    gtString other_str;
+                    switch (m_type) {
                     case 0:
-                        returnValue_13 = true;
+                        result = true;
                         break;
                     case 1:
-                        tmp_2 = this.m_string;
-                        x_12 = var.m_string;
+                        str = this.m_string;
+                        other_str = other.m_string;
                         // The same object or two null strings count as equal; a null string never
                         // equals a non-null one.
-                        if ((object)tmp_2 == (object)x_12) {
-                            returnValue_13 = true;
+                        if (str == other_str) {
+                            result = true;
                         }
-                        else if (tmp_2 != null) {
-                            returnValue_13 = tmp_2.Compare(x_12);
+                        else if (str != null) {
+                            result = str.Compare(other_str);
                         }
                         else {
-                            returnValue_13 = false;
+                            result = false;
                         }
                         break;
                     case 2:
-                        returnValue_13 = m_int == var.m_int;
+                        result = m_int == other.m_int;
                         break;
                     case 3:
-                        returnValue_13 = m_double == var.m_double;
+                        result = m_double == other.m_double;
                         break;
                     // Type 4 (data) has no case here, so two data variants always compare unequal.
                     case 5:
-                        returnValue_13 = m_bool == var.m_bool;
+                        result = m_bool == other.m_bool;
                         break;
                     }
                 }
             }
-            return returnValue_13;
+            return result;
         }
         /// <summary>
         /// Hides object.GetType and returns the type code instead of a System.Type.
@@ -325,7 +321,7 @@ namespace GpsToolsNET {
             // Close already released m_string, so the release that follows finds it null.
             Close();
             m_type = 1;
-            gtString tmp_1;
+            gtString str;
             if (m_string != null && !System.Environment.HasShutdownStarted) {
                 if (m_string.ReleaseObject() == 0) {
                     gtString obj = m_string;
@@ -336,12 +332,12 @@ namespace GpsToolsNET {
                 m_string = null;
             }
             if (v != null) {
-                tmp_1 = new gtString(v);
+                str = new gtString(v);
             }
             else {
-                tmp_1 = null;
+                str = null;
             }
-            m_string = tmp_1;
+            m_string = str;
         }
         /// <summary>
         /// Takes a reference to the given string rather than copying it.
