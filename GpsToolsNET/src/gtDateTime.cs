@@ -249,8 +249,7 @@ namespace GpsToolsNET
             }
 
           
-            long lTm = (System.DateTime.Now.Ticks - m_first_tick) / 10000;
-            return ((uint)lTm);
+            return ((uint)((System.DateTime.Now.Ticks - m_first_tick) / TimeSpan.TicksPerMillisecond));
         }
 
 

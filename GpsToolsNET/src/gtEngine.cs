@@ -32,7 +32,7 @@ private gtNmeaSerial	m_nmea_serial;
 private gtNmeaParser	m_nmea_parser;
 private bool		m_license_valid = false;
 private bool		m_all_events_generic = false;
-private short		m_datum_inx = 1;
+private short		m_datum_inx = (short)Datum.WGS_84;
 private short		m_port_enabled = 0;
 private short		m_com_port = 0;
 private int		m_baud_rate = 4800;
@@ -81,7 +81,7 @@ try {
 	m_port_enabled = 0;
 	m_license_valid = false;
 	m_all_events_generic = false;
-	m_datum_inx = 1;
+	m_datum_inx = (short)Datum.WGS_84;
 	m_no_events = false;
 	m_com_port = 0;
 	m_baud_rate = 4800;
@@ -785,10 +785,10 @@ if (fix_type != 0) {
 	}
 }
 
-// Only command 3 updates the stored position, and throttled fixes fall through here too, so the
+// Only GGA updates the stored position, and throttled fixes fall through here too, so the
 // position stays current when events are skipped.
 L0:
-if (sentence.GetCmd () == 3) {
+if (sentence.GetCmd () == (short)NMEA_CMD.NMEA_CMD_GGA) {
 	if ((m_last_position != null) && !Environment.HasShutdownStarted) {
 		if (m_last_position.ReleaseObject () == 0) {
 			gtPosition pos = m_last_position;
@@ -1313,34 +1313,34 @@ if (msg != null) {
 			// Order matters: an RMC must update m_last_utc in m_GpsFix before m_Movement checks
 			// its interval against it.
 			switch (nmea.GetCmd ()) {
-			case 1:
+			case (short)NMEA_CMD.NMEA_CMD_RMC:
 				m_RMC (nmea);
 				m_GpsFix (nmea);
 				m_Movement (nmea);
 				break;
 
-			case 2:
+			case (short)NMEA_CMD.NMEA_CMD_GLL:
 				m_GLL (nmea);
 				m_GpsFix (nmea);
 				break;
 
-			case 3:
+			case (short)NMEA_CMD.NMEA_CMD_GGA:
 				m_GGA (nmea);
 				m_GpsFix (nmea);
 				break;
 
-			case 4:
+			case (short)NMEA_CMD.NMEA_CMD_GSV:
 				m_Satellites (nmea);
 				break;
 
-			case 5:
+			case (short)NMEA_CMD.NMEA_CMD_GSA:
 				m_Quality (nmea);
 				// Quality comes before satellites for the same sentence, because Build may take
 				// ownership of the satellite data from it.
 				m_Satellites (nmea);
 				break;
 
-			case 6:
+			case (short)NMEA_CMD.NMEA_CMD_VTG:
 				m_Movement (nmea);
 				break;
 			}

@@ -22,7 +22,7 @@ namespace GpsToolsNET
             int cmd = p_sentence.GetCmd();
             switch (cmd)
             {
-                case 1://RMC
+                case (int)NMEA_CMD.NMEA_CMD_RMC:
                     {
                         gtNmeaRMC a_nmea_rmc = new gtNmeaRMC(p_sentence, datum_inx);
 
@@ -56,7 +56,7 @@ namespace GpsToolsNET
                         }
                     };
                     break;
-                case 2://GLL
+                case (int)NMEA_CMD.NMEA_CMD_GLL:
                     {
                         gtNmeaGLL a_nmea_gll = new gtNmeaGLL(p_sentence, datum_inx);
 
@@ -119,7 +119,7 @@ namespace GpsToolsNET
                         }
                     }; 
                    break;
-                case 3://GGA
+                case (int)NMEA_CMD.NMEA_CMD_GGA:
                     {
                         gtNmeaGGA a_nmea_gga = new gtNmeaGGA(p_sentence, datum_inx);
 

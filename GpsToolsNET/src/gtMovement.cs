@@ -119,7 +119,7 @@ using System.Runtime.InteropServices;
     			switch (p_sentence.GetCmd())
     			{
     				case (short)NMEA_CMD.NMEA_CMD_RMC:
-    					pRMC = new gtNmeaRMC(p_sentence, 1);
+    					pRMC = new gtNmeaRMC(p_sentence, (short)Datum.WGS_84);
     					m_ground_speed = pRMC.GetGroundSpeed(0);
     					m_heading = pRMC.GetHeading();
     					m_magnetic_variation = pRMC.GetMagneticVariation();

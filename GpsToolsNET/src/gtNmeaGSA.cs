@@ -178,11 +178,11 @@ namespace GpsToolsNET
                 i = 0;
                 do
                 {
-                    *(m_iArrPRN + i) = m_sentence.GetFieldAsInt(i + 3);
+                    *(m_iArrPRN + i) = m_sentence.GetFieldAsInt(i + (int)GSA_FIELD.GSA_CHANNELS);
                     i = i + 1;
                 }
                 while (i < 12);
-                m_dblPDOP = m_sentence.GetFieldAsDouble(15);
+                m_dblPDOP = m_sentence.GetFieldAsDouble((int)GSA_FIELD.GSA_PDOP);
                 m_dblHDOP = m_sentence.GetFieldAsDouble(16);
                 m_dblVDOP = m_sentence.GetFieldAsDouble(17);
             }

@@ -146,7 +146,7 @@ namespace GpsToolsNET
                         }
                     }
 
-                    if (p == 13 && b == 10)
+                    if (p == '\r' && b == '\n')
                     {
                         break;
                     }

@@ -11,7 +11,6 @@ namespace GpsToolsNET
         const double kts_to_mps = 0.51444341959472;
         const double kts_to_kph = 1.85199631054099;
         const double kts_to_mph = 1.1507771555;
-        const int nmea_RMC = 1;
         double m_ground_speed;
         bool m_valid;
         double m_heading;
@@ -264,7 +263,7 @@ namespace GpsToolsNET
         public void SetSentence(gtNmeaSentence sentence, int datum_inx)
         {
             if (sentence == null) return;
-            if (sentence.GetCmd() != nmea_RMC) return;
+            if (sentence.GetCmd() != (short)NMEA_CMD.NMEA_CMD_RMC) return;
             // Referenced before Close releases the old sentence, which may be this same one.
             sentence.AddReference();
             Close();

@@ -7,7 +7,6 @@ namespace GpsToolsNET
     /// </summary>
     class gtQuality : gtObject
     {
-        const int nmea_quality = 5;
         double m_HDOP;
         double m_VDOP;
         double m_PDOP;
@@ -65,10 +64,10 @@ namespace GpsToolsNET
                 m_HDOP = 0;
                 // The flag is set before returning early, so skipping a sentence that is not a
                 // quality sentence does not dispose the object.
-                if (p_sentence.GetCmd() != nmea_quality) { done = true; return; }
+                if (p_sentence.GetCmd() != (short)NMEA_CMD.NMEA_CMD_GSA) { done = true; return; }
                 { gtString v_to_dereference = p_sentence.GetField(16); if (v_to_dereference != null) { m_HDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
                 { gtString v_to_dereference = p_sentence.GetField(17); if (v_to_dereference != null) { m_VDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
-                { gtString v_to_dereference = p_sentence.GetField(15); if (v_to_dereference != null) { m_PDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
+                { gtString v_to_dereference = p_sentence.GetField((short)GSA_FIELD.GSA_PDOP); if (v_to_dereference != null) { m_PDOP = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
                 done = true;
             }
             finally
@@ -114,7 +113,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0) m_clear_err0();
             if (to_build == null) return;
-            if (to_build.GetCmd() != nmea_quality) return;
+            if (to_build.GetCmd() != (short)NMEA_CMD.NMEA_CMD_GSA) return;
             gtString hd = new gtString(m_HDOP, 1);
             to_build.SetField(16, hd);
             if (hd != null && !Environment.HasShutdownStarted && hd.ReleaseObject() == 0) hd.Dispose();
@@ -122,7 +121,7 @@ namespace GpsToolsNET
             to_build.SetField(17, vd);
             if (vd != null && !Environment.HasShutdownStarted && vd.ReleaseObject() == 0) vd.Dispose();
             gtString pd = new gtString(m_PDOP, 1);
-            to_build.SetField(15, pd);
+            to_build.SetField((short)GSA_FIELD.GSA_PDOP, pd);
             if (pd != null && !Environment.HasShutdownStarted && pd.ReleaseObject() == 0) pd.Dispose();
         }
     }

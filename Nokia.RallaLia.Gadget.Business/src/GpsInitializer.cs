@@ -108,9 +108,9 @@ namespace Nokia.RallaLia.Gadget.Business
         private void ConnectComplete(int status)
         {
             log.Debug("ConnectionComplete event received, status=" + status + ", SuplConnectionSucceeded=" + SuplConnectionSucceeded);
-            // Only status 0 without a SUPL success triggers a reset. It runs on its own thread
+            // Only a successful connect without a SUPL success triggers a reset. It runs on its own thread
             // because the reset sleeps for seconds and would block the event source.
-            if (status == 0 && !SuplConnectionSucceeded)
+            if (status == MobileBroadbandListener.CONNECTION_SUCCEEDED && !SuplConnectionSucceeded)
             {
                 var resetThread = new Thread(HandleConnectionComplete);
                 resetThread.Start();
