@@ -57,7 +57,6 @@ namespace GpsToolsNET
     /// </summary>
     public enum Grid
     {
-        // Fields
         JTSK_GRID = 0x35,
         CUSTOM_GRID = 0x34,
         SWEDISH_GRID_5gonV = 0x33,

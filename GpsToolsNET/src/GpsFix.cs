@@ -13,8 +13,7 @@ namespace GpsToolsNET
             {
                 gtPosition retGtPos = m_pGpsFix.GetPosition();
                 m_check_error();
-                Position ret_pos = new Position(retGtPos);
-                return ret_pos;
+                return new Position(retGtPos);
             }
         }
 
@@ -22,13 +21,13 @@ namespace GpsToolsNET
         {
             get
             {
-                gtDateTime retGtPos = m_pGpsFix.GetUTC();
+                gtDateTime utc = m_pGpsFix.GetUTC();
                 m_check_error();
-                if (null != retGtPos)
+                if (null != utc)
                 {
-                    DateTime dt = retGtPos.GetDateTimeNET();
+                    DateTime dt = utc.GetDateTimeNET();
                     // The reference that GetUTC added is released once the time is read.
-                    if (!System.Environment.HasShutdownStarted && retGtPos.ReleaseObject() == 0) retGtPos.Destroy();
+                    if (!System.Environment.HasShutdownStarted && utc.ReleaseObject() == 0) utc.Destroy();
                     return dt;
                 }
                 else

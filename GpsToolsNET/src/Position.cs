@@ -12,8 +12,7 @@ namespace GpsToolsNET
 
         public Position(Position  objPosition)
         {
-            gtPosition haveToDelete = objPosition.m_gtPosition;
-            m_gtPosition = haveToDelete.Copy();
+            m_gtPosition = objPosition.m_gtPosition.Copy();
         }
         public Position()
         {

@@ -35,10 +35,8 @@ namespace GpsToolsNET {
                         m_org_str = null;
                     }
                     m_org_str = a;
-                    int len = a.Len();
-                    m_len = len;
-                    sbyte* pStr = a.CharString();
-                    m_data = (void*)pStr;
+                    m_len = a.Len();
+                    m_data = a.CharString();
                 }
                 done = true;
             }
@@ -76,8 +74,7 @@ namespace GpsToolsNET {
                 m_org_str = null;
                 m_copy_str = null;
                 if (len > 0) {
-                    sbyte* newData = (sbyte*)gtGlobals.@new((uint)len);
-                    m_data = (void*)newData;
+                    m_data = gtGlobals.@new((uint)len);
                     m_len = len;
                 }
                 done = true;
@@ -164,7 +161,7 @@ namespace GpsToolsNET {
                 this.m_len = len;
                 if (copy_data) {
                     sbyte* newData = (sbyte*)gtGlobals.@new((uint)len);
-                    m_data = (void*)newData;
+                    m_data = newData;
                     sbyte* source = (sbyte*)data;
                     // Copies byte by byte, so a length of 10 copies exactly 10 bytes with no
                     // terminator added.

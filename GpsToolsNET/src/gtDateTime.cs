@@ -7,16 +7,16 @@ namespace GpsToolsNET
         private System.DateTime m_date_time;
 
         //constructors
-        /// <summary>
-        /// Create a DateTime from a System.Datetime
-        /// Internal use only.
-        /// </summary>
-        /// <param name="a"></param>
         public gtDateTime(int year, int month, int day, int hour, int minute, int second, int millisecond)
         {
             m_date_time = new DateTime(year, month, day, hour, minute, second, millisecond);
         }
 
+        /// <summary>
+        /// Create a DateTime from a System.Datetime
+        /// Internal use only.
+        /// </summary>
+        /// <param name="a"></param>
         internal gtDateTime(DateTime a)
         {
             bool done = false; try { 
@@ -103,7 +103,7 @@ namespace GpsToolsNET
         /// </summary>
         /// <param name="time_span"></param>
         /// <returns></returns>
-        public gtDateTime Substract(gtTimeSpan time_span)
+        public gtDateTime Subtract(gtTimeSpan time_span)
         {
             if (null == time_span)
             {
@@ -195,7 +195,7 @@ namespace GpsToolsNET
         /// The millisecond component of the date represented by this object.
         /// </summary>
         /// <returns></returns>
-        public int GetMilisecond()
+        public int GetMillisecond()
         {
             return (m_date_time.Millisecond);
         }
@@ -274,9 +274,9 @@ namespace GpsToolsNET
         /// <summary>
         /// Set date time from NMEA formatted string. Time zone not supported here.
         /// </summary>
-        /// <param name="a">NMEA date field</param>
-        /// <param name="b">NMEA time field</param>
-        private void m_set_date_time(gtString a, gtString b)
+        /// <param name="date">NMEA date field</param>
+        /// <param name="time">NMEA time field</param>
+        private void m_set_date_time(gtString date, gtString time)
         {
             int dt; int ct;
             double dtm;
@@ -285,9 +285,9 @@ namespace GpsToolsNET
             double flsec;
 
             day = month = 1;
-            if (a != null)
+            if (date != null)
             {
-                int ddmmyy = a.ToInt();
+                int ddmmyy = date.ToInt();
                 day = (ddmmyy / 10000);
                 dt = ddmmyy / 100;
                 month = dt % 100;
@@ -300,16 +300,16 @@ namespace GpsToolsNET
 
 
             hour = min = sec = milsec = 0;
-            if (b != null)
+            if (time != null)
             {
                 
                 //hhmmss.ss
-                dtm = b.ToDouble();
+                dtm = time.ToDouble();
                 hour = (int)(dtm / 10000);
                 min = (int)((dtm) / 100) % 100;
-                flsec = dtm - ((int)(hour) * 10000) - ((int)(min) * 100);
+                flsec = dtm - (hour * 10000) - (min * 100);
                 sec = (int)flsec;
-                milsec = (int)((flsec - (int)sec) * 1000 + 0.000005);
+                milsec = (int)((flsec - sec) * 1000 + 0.000005);
             }
 
             try

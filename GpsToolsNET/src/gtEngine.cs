@@ -346,7 +346,7 @@ if (!m_ef_stop_ev.WaitTimeout (0)) {
 	ExitLock ();
 
 	// Blocks with no timeout until a message or a stop arrives.
-	while ((msg == null) && (true)) {
+	while (msg == null) {
 		gtEvent ev = m_ef_event_list.WaitTimeout (-1);
 
 		/* determine if engine is stopping */
@@ -553,14 +553,14 @@ if (m_no_events || (CallbackSatellites != null) || m_ef_mode) {
 				}
 			} else { /* if no events */
 				if (m_satellites_interval != 0) {
-					gtDateTime rmc_utc = m_last_utc;
-					if (rmc_utc != null) {
+					gtDateTime fix_utc = m_last_utc;
+					if (fix_utc != null) {
 						gtDateTime last_utc =
 						    m_last_satellite_utc;
 						if (last_utc != null) {
 							int diff =
 							    gtDateTime.DiffSeconds
-							    (last_utc, rmc_utc);
+							    (last_utc, fix_utc);
 							// The interval is in milliseconds and is compared in whole seconds,
 							// e.g. 2500 becomes 2 and 999 becomes 0, and 0 never throttles. A
 							// negative diff means the clock went back, so the event is delivered.
@@ -726,13 +726,13 @@ if (fix_type != 0) {
 		}
 	} else { /* if (m_no_events) */
 		if (m_gpsfix_interval != 0) {
-			gtDateTime rmc_utc = m_last_utc;
-			if (rmc_utc != null) {
+			gtDateTime fix_utc = m_last_utc;
+			if (fix_utc != null) {
 				gtDateTime last_utc = m_last_gpsfix_utc;
 				if (last_utc != null) {
 					int diff =
 					    gtDateTime.DiffSeconds (last_utc,
-								    rmc_utc);
+								    fix_utc);
 					// Throttles fix events by the sentence UTC, not by wall time. A jump back in
 					// UTC gives a negative diff and lets the event through.
 					if ((diff >= 0)
@@ -862,14 +862,14 @@ if (m_no_events || (CallbackMovement != null) || m_ef_mode) {
 				}
 			} else { /* if (m_no_events) */
 				if (m_movement_interval != 0) {
-					gtDateTime rmc_utc = m_last_utc;
-					if (rmc_utc != null) {
+					gtDateTime fix_utc = m_last_utc;
+					if (fix_utc != null) {
 						gtDateTime last_utc =
 						    m_last_movement_utc;
 						if (last_utc != null) {
 							int diff =
 							    gtDateTime.DiffSeconds
-							    (last_utc, rmc_utc);
+							    (last_utc, fix_utc);
 							if ((diff >= 0)
 							    && (diff <
 								m_movement_interval /
@@ -961,14 +961,14 @@ if (m_no_events || (CallbackQuality != null) || m_ef_mode) {
 			}
 		} else { /* if (m_no_events) */
 			if (m_quality_interval != 0) {
-				gtDateTime rmc_utc = m_last_utc;
-				if (rmc_utc != null) {
+				gtDateTime fix_utc = m_last_utc;
+				if (fix_utc != null) {
 					gtDateTime last_utc =
 					    m_last_quality_utc;
 					if (last_utc != null) {
 						int diff =
 						    gtDateTime.DiffSeconds
-						    (last_utc, rmc_utc);
+						    (last_utc, fix_utc);
 						if ((diff >= 0)
 						    && (diff <
 							m_quality_interval /
@@ -1060,7 +1060,7 @@ events.AddEvent (timeout_ev);
 events.AddEvent (m_close_serial_ev);
 events.AddEvent (m_open_serial_ev);
 
-bool exit = true;
+bool running = true;
 
 // Outer loop: wait for open, run until close, then close the port. It ends only on
 // m_end_serial_ev.
@@ -1068,7 +1068,7 @@ do {
 	bool waiting = true;
 
 	/* Wait for the port to be opened */
-	while (exit) {
+	while (running) {
 		gtEvent ev = events.Wait ();
 		if (ev != null) {
 			ev.Reset ();
@@ -1085,7 +1085,7 @@ do {
 			m_confirm_serial_ev.Set ();
 
 		} else if (m_end_serial_ev.IsSame (ev)) {
-			exit = false;
+			running = false;
 		}
 
 		if ((ev != null) && !Environment.HasShutdownStarted &&
@@ -1096,21 +1096,21 @@ do {
 		if (!waiting) {
 			break;
 		}
-	} /* while exit ... */
+	} /* while running ... */
 
 	bool open = true;
 
 	/* Wait for the port to be closed */
-	while (exit) {
+	while (running) {
 		gtEvent ev = events.Wait ();
 		if (ev != null) {
 			ev.Reset ();
 		}
 
-		// An end request breaks out after this event is handled, because exit also stops this
-		// inner loop.
+		// An end request breaks out after this event is handled, because clearing running also stops
+		// this inner loop.
 		if (m_end_serial_ev.IsSame (ev)) {
-			exit = false;
+			running = false;
 		}
 
 		if (m_close_serial_ev.IsSame (ev)) {
@@ -1159,7 +1159,6 @@ do {
 					}
 				}
 			}
-			/* End of: while (sentence != null) */
 
 			uint ticks = gtDateTime.Ticks ();
 			// Unsigned subtraction keeps the elapsed time right across a tick-counter wraparound,
@@ -1213,7 +1212,7 @@ do {
 		if (!open) {
 			break;
 		}
-	} /* while exit ... */
+	} /* while running ... */
 
 	// Runs on close and on end alike, so a reopened port starts with no stale state.
 	m_release_buffered_objects ();
@@ -1225,7 +1224,7 @@ do {
 		m_confirm_serial_ev.Set ();
 	}
 
-} while (exit);
+} while (running);
 
 if ((events != null) && !Environment.HasShutdownStarted &&
     (events.ReleaseObject () == 0)) {

@@ -17,8 +17,7 @@ namespace GpsToolsNET
             try
             {
                 m_source = 0; m_type = 0;
-                ManualResetEvent aw = new ManualResetEvent(false);
-                m_event = aw;
+                m_event = new ManualResetEvent(false);
                 m_source = source_handle;
                 m_type = type;
                 done = true;

@@ -26,9 +26,8 @@ namespace GpsToolsNET {
             m_listLinked.CloseItems();
         }
         public void Insert(gtObject @object) {
-            Int32 num = -1;
             // An index of -1 appends at the tail.
-            m_listLinked.Insert(@object, num, false);
+            m_listLinked.Insert(@object, -1, false);
         }
         public gtObject Peek(int index) {
             // Index 0 here maps to list index 1, so the list's indexes are taken to start at 1.

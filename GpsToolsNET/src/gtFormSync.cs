@@ -94,7 +94,7 @@ namespace GpsToolsNET
         /// <summary>
         /// List indices start at 1: index 1 is the callback, 2 the caller and 3 the param.
         /// </summary>
-        void m_main_thread(object __unnamed000, EventArgs ea)
+        void m_main_thread(object sender, EventArgs ea)
         {
             EnterLock();
             gtLinkedList f_list = m_sync_list != null ? (gtLinkedList)m_sync_list.First() : null;

@@ -84,7 +84,7 @@ namespace GpsToolsNET
                         }
                         if (null != last_date)
                         {
-                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d.GetHour(), d.GetMinute(), d.GetSecond(), d.GetMilisecond());
+                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d.GetHour(), d.GetMinute(), d.GetSecond(), d.GetMillisecond());
                         }
                         else
                         {
@@ -138,7 +138,7 @@ namespace GpsToolsNET
 
                         if (null != last_date)
                         {
-                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d_b.GetHour(), d_b.GetMinute(), d_b.GetSecond(), d_b.GetMilisecond());
+                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d_b.GetHour(), d_b.GetMinute(), d_b.GetSecond(), d_b.GetMillisecond());
                         }
                         else
                         {

@@ -5,7 +5,6 @@ namespace GpsToolsNET
     /// </summary>
     internal interface gtICompare
     {
-        // Methods
         int Compare(gtObject obj1, gtObject obj2);
     }
 }

@@ -12,7 +12,7 @@ namespace GpsToolsNET
         private ushort m_sentence_end;
         private ushort m_buf_start;
         private ushort m_sentence_start;
-        private bool m_checksum_manatory;
+        private bool m_checksum_mandatory;
 
         /// <summary>
         /// Construct parser for default 2048 bytes long ring buffer.
@@ -20,7 +20,7 @@ namespace GpsToolsNET
         public gtNmeaParser()
         {
             bool done = false; try { 
-            m_checksum_manatory = true;
+            m_checksum_mandatory = true;
             m_buf = new sbyte[2048];
             Reset();
             done = true;}finally{if(false == done)Destroy();}
@@ -32,7 +32,7 @@ namespace GpsToolsNET
         public gtNmeaParser(int iBufferLen)
         {
             bool done = false; try { 
-            m_checksum_manatory = true;
+            m_checksum_mandatory = true;
             m_buf = new sbyte[iBufferLen];
             Reset();
             done = true;}finally{if(false == done)Destroy();}
@@ -264,7 +264,7 @@ namespace GpsToolsNET
                 {
                     do
                     {
-                        b = (sbyte)buf[i];
+                        b = buf[i];
                         // A full ring drops its oldest unread byte, so the end never catches the start.
                         if ((ushort)(m_buf_end - m_buf_start) >= RING_GPS_BUFSZ - 1) m_buf_start = (ushort)(m_buf_start + 1);
                         m_buf[m_buf_end % RING_GPS_BUFSZ] = b;
@@ -294,7 +294,7 @@ namespace GpsToolsNET
             {
                 m_clear_err0();
             }
-            m_checksum_manatory = v;
+            m_checksum_mandatory = v;
         }
 
         //
@@ -306,7 +306,7 @@ namespace GpsToolsNET
         /// <param name="iBufferLen"></param>
         private void m_Init(int iBufferLen)
         {
-            m_checksum_manatory = true;
+            m_checksum_mandatory = true;
             m_buf = new sbyte[iBufferLen];
             Reset();
         }
@@ -336,7 +336,7 @@ namespace GpsToolsNET
                     if (a == '\r')
                     {
                         //no checksum in the sentence
-                        return (!m_checksum_manatory);
+                        return (!m_checksum_mandatory);
                     }
 
 
@@ -375,12 +375,12 @@ namespace GpsToolsNET
 
             {
                 int ret_b;
-                if (m_checksum_manatory != r)
+                if (m_checksum_mandatory != r)
                     ret_b = 1;
                 else
                     ret_b = 0;
                 
-                return (bool)(ret_b!= 0);
+                return ret_b != 0;
             }
 
             else {

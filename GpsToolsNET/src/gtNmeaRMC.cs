@@ -136,11 +136,10 @@ namespace GpsToolsNET
         public void SetVelocity(double east, double north)
         {
             if (m_err_num != 0) m_clear_err0();
-            double mag;
-            double vel = Math.Sqrt(east * east + north * north);
+            double heading;
+            double speed = Math.Sqrt(east * east + north * north);
             if (m_err_num != 0) m_clear_err0();
-            double temp = vel / kts_to_mps;
-            m_ground_speed = temp;
+            m_ground_speed = speed / kts_to_mps;
             m_sentence_dirty = true;
             // A zero vector has no direction, so the heading is forced to 0 instead of using the
             // Atan2 result.
@@ -151,14 +150,14 @@ namespace GpsToolsNET
             }
             // Converts the math angle, measured counter-clockwise from east, into a bearing
             // measured clockwise from north. Negative results are wrapped into the 0 to 2π range.
-            double v = Math.PI / 2 - Math.Atan2(north, east);
-            if (v < 0)
-                v += 2 * Math.PI;
-            mag = v * 180.0 / Math.PI;
+            double bearing = Math.PI / 2 - Math.Atan2(north, east);
+            if (bearing < 0)
+                bearing += 2 * Math.PI;
+            heading = bearing * 180.0 / Math.PI;
             if (m_err_num != 0) m_clear_err0();
-            if (m_heading != mag)
+            if (m_heading != heading)
             {
-                m_heading = mag;
+                m_heading = heading;
                 m_sentence_dirty = true;
             }
         }
@@ -281,24 +280,24 @@ namespace GpsToolsNET
             { gtString v_to_dereference = m_sentence.GetField(8); if (v_to_dereference != null) { m_heading = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
             { gtString v_to_dereference = m_sentence.GetField(10); if (v_to_dereference != null) { m_magnetic_variation = v_to_dereference.ToDouble(); if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
             { gtString v_to_dereference = m_sentence.GetField(11); if (v_to_dereference != null) { if (v_to_dereference.GetChar(0) == 'W') m_magnetic_variation = -m_magnetic_variation; if (!Environment.HasShutdownStarted && v_to_dereference.ReleaseObject() == 0) v_to_dereference.Dispose(); } }
-            // Time comes from field 9 and date from field 1. The temporary strings are released
-            // once gtDateTime has been built from them.
-            gtString time = m_sentence.GetField(9);
-            gtString date = m_sentence.GetField(1);
-            m_utc = new gtDateTime(time, date);
-            if (time != null && !Environment.HasShutdownStarted && time.ReleaseObject() == 0) time.Dispose();
+            // The date comes from field 9 and the time from field 1. The temporary strings are
+            // released once gtDateTime has been built from them.
+            gtString date = m_sentence.GetField(9);
+            gtString time = m_sentence.GetField(1);
+            m_utc = new gtDateTime(date, time);
             if (date != null && !Environment.HasShutdownStarted && date.ReleaseObject() == 0) date.Dispose();
+            if (time != null && !Environment.HasShutdownStarted && time.ReleaseObject() == 0) time.Dispose();
             // Fields 3 to 6 are passed to gtPosition and then released. Altitude values are passed
             // as null.
-            gtString f_dir = m_sentence.GetField(3);
-            gtString north = m_sentence.GetField(5);
-            gtString f_dir2 = m_sentence.GetField(4);
-            gtString west = m_sentence.GetField(6);
-            m_position = new gtPosition(f_dir, north, f_dir2, west, (gtString)null, (gtString)null, (short)datum_inx);
-            if (f_dir != null && !Environment.HasShutdownStarted && f_dir.ReleaseObject() == 0) f_dir.Dispose();
-            if (north != null && !Environment.HasShutdownStarted && north.ReleaseObject() == 0) north.Dispose();
-            if (f_dir2 != null && !Environment.HasShutdownStarted && f_dir2.ReleaseObject() == 0) f_dir2.Dispose();
-            if (west != null && !Environment.HasShutdownStarted && west.ReleaseObject() == 0) west.Dispose();
+            gtString lat = m_sentence.GetField(3);
+            gtString lon = m_sentence.GetField(5);
+            gtString lat_hemi = m_sentence.GetField(4);
+            gtString lon_hemi = m_sentence.GetField(6);
+            m_position = new gtPosition(lat, lon, lat_hemi, lon_hemi, null, null, (short)datum_inx);
+            if (lat != null && !Environment.HasShutdownStarted && lat.ReleaseObject() == 0) lat.Dispose();
+            if (lon != null && !Environment.HasShutdownStarted && lon.ReleaseObject() == 0) lon.Dispose();
+            if (lat_hemi != null && !Environment.HasShutdownStarted && lat_hemi.ReleaseObject() == 0) lat_hemi.Dispose();
+            if (lon_hemi != null && !Environment.HasShutdownStarted && lon_hemi.ReleaseObject() == 0) lon_hemi.Dispose();
         }
         /// <summary>
         /// Builds the sentence text and then releases the intermediate sentence reference, so only

@@ -242,7 +242,7 @@ namespace GpsToolsNET
             {
                 do
                 {
-                    buffer[i] = (sbyte)str.GetChar(i);
+                    buffer[i] = str.GetChar(i);
                     i = i + 1;
                 }
                 while (i < length);

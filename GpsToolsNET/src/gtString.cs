@@ -46,8 +46,7 @@ namespace GpsToolsNET
             try
             {
                 m_char_string = (sbyte *)0;
-                int val = v;
-                m_pString = val.ToString();
+                m_pString = v.ToString();
                 finished = true;
             }
             finally
@@ -65,8 +64,6 @@ namespace GpsToolsNET
             try
             {
                 double val;
-                double val2;
-                string val3;
                 m_char_string = (sbyte *)0;
                 // Caps the rounding precision at 15, since Math.Round accepts at most 15
                 // fractional digits. A negative count skips rounding, so the value is kept as is.
@@ -79,11 +76,9 @@ namespace GpsToolsNET
                 {
                     val = Math.Round(v, decimals);
                 }
-                val2 = val;
                 // LCID 1033 fixes '.' as the decimal separator, as ToDouble reads it, whatever the
                 // machine culture. Example: 3.14159 with 2 decimals gives "3.14".
-                val3 = val2.ToString((new System.Globalization.CultureInfo(1033)).NumberFormat);
-                m_pString = val3;
+                m_pString = val.ToString((new System.Globalization.CultureInfo(1033)).NumberFormat);
                 finished = true;
             }
             finally
@@ -382,9 +377,9 @@ namespace GpsToolsNET
                 // way.
                 if (len == 0)
                 {
-                    return new gtString(m_pString.Substring((int)inx));
+                    return new gtString(m_pString.Substring(inx));
                 }
-                return new gtString(m_pString.Substring((int)inx, (int)len));
+                return new gtString(m_pString.Substring(inx, len));
             }
             catch (System.Exception)
             {
@@ -400,7 +395,7 @@ namespace GpsToolsNET
 
         public sbyte GetChar(int inx)
         {
-            sbyte r = (sbyte)0;
+            sbyte r = 0;
             // An index out of range returns 0, the same value as a zero byte.
             if (inx < (short)m_pString.Length)
             {
