@@ -30,7 +30,7 @@ namespace Nokia.RallaLia.Gadget.Business
         internal DateTime OKReceivedTime { private get; set; }
         internal bool AlreadyHandlingConnectionComplete { private get; set; }
 
-        private enum ActionThatHappend { OK, EVT5 };
+        private enum ActionThatHappened { OK, EVT5 };
 
         public GpsInitializer(ISerialPort controlSerialPort, MobileBroadbandListener mbListener, IGPSReader gpsReader)
         {
@@ -100,9 +100,7 @@ namespace Nokia.RallaLia.Gadget.Business
         {
             // The invariant culture keeps "/" and ":" as written, whatever the machine's date and
             // time separators. "+00" matches the UTC conversion.
-            string formattedTime = time.ToUniversalTime().ToString("yy/MM/dd,HH:mm:ss", CultureInfo.InvariantCulture);
-            formattedTime = formattedTime + "+00";
-            return formattedTime;
+            return time.ToUniversalTime().ToString("yy/MM/dd,HH:mm:ss", CultureInfo.InvariantCulture) + "+00";
         }
 
         private void ConnectComplete(int status)
@@ -189,12 +187,12 @@ namespace Nokia.RallaLia.Gadget.Business
 
         internal void WaitFor_OGPSEVT5(double timeout)
         {
-            WaitForData(timeout, "OGPSEVT: 5", 1100, ActionThatHappend.EVT5);
+            WaitForData(timeout, "OGPSEVT: 5", 1100, ActionThatHappened.EVT5);
         }
 
         internal void WaitFor_OK(double timeout)
         {
-            WaitForData(timeout, "OK", 300, ActionThatHappend.OK);
+            WaitForData(timeout, "OK", 300, ActionThatHappened.OK);
         }
 
         /// <summary>
@@ -203,7 +201,7 @@ namespace Nokia.RallaLia.Gadget.Business
         /// 1 s earlier ends the wait at once. Polling every 1000 ms can overrun the timeout by up
         /// to about one second.
         /// </summary>
-        private void WaitForData(double timeout, string data, int acceptedTimeBeforeThisCall, ActionThatHappend actionThatHappend)
+        private void WaitForData(double timeout, string data, int acceptedTimeBeforeThisCall, ActionThatHappened actionThatHappened)
         {
             log.Debug("Waiting max " + timeout + "ms for '" + data + "'");
 
@@ -211,7 +209,7 @@ namespace Nokia.RallaLia.Gadget.Business
             DateTime maxTo = startTime.AddMilliseconds(timeout);
             DateTime acceptedTimeForData = startTime.AddMilliseconds(-acceptedTimeBeforeThisCall);
 
-            if (IsTimeElapsed(actionThatHappend, acceptedTimeForData))
+            if (HasHappenedSince(actionThatHappened, acceptedTimeForData))
             {
                 return;
             }
@@ -220,18 +218,18 @@ namespace Nokia.RallaLia.Gadget.Business
             {
                 Thread.Sleep(1000);
 
-                if (IsTimeElapsed(actionThatHappend, acceptedTimeForData))
+                if (HasHappenedSince(actionThatHappened, acceptedTimeForData))
                 {
                     return;
                 }
             }
         }
 
-        private bool IsTimeElapsed(ActionThatHappend actionThatHappend, DateTime acceptedTimeForData)
+        private bool HasHappenedSince(ActionThatHappened actionThatHappened, DateTime acceptedTimeForData)
         {
-            switch (actionThatHappend)
+            switch (actionThatHappened)
             {
-                case ActionThatHappend.OK:
+                case ActionThatHappened.OK:
                     // Timestamps default to DateTime.MinValue, so this cannot match before the
                     // first reply.
                     if (this.OKReceivedTime >= acceptedTimeForData)
@@ -239,7 +237,7 @@ namespace Nokia.RallaLia.Gadget.Business
                         return true;
                     }
                     break;
-                case ActionThatHappend.EVT5:
+                case ActionThatHappened.EVT5:
                     if (this.GpsModuleConnectionClosedTime >= acceptedTimeForData)
                     {
                         return true;

@@ -40,10 +40,10 @@ namespace Nokia.RallaLia.Gadget.Business
             // version.
             log.Info("File Version:" + assembly.FullName);
 
-            AssemblyName[] refStringArray = assembly.GetReferencedAssemblies();
-            foreach (AssemblyName refString in refStringArray)
+            AssemblyName[] referencedAssemblies = assembly.GetReferencedAssemblies();
+            foreach (AssemblyName referencedAssembly in referencedAssemblies)
             {
-                log.Info("Reference :" + refString.FullName);
+                log.Info("Reference :" + referencedAssembly.FullName);
             }
         }
     }

@@ -4,7 +4,7 @@ namespace Nokia.RallaLia.Gadget.Business
 {
     public class RegistryPersister
     {
-        private string manifacturerKeyPath = @"HARDWARE\DESCRIPTION\System\BIOS";
+        private string manufacturerKeyPath = @"HARDWARE\DESCRIPTION\System\BIOS";
         private string deviceKeyName = "SystemManufacturer";
         private string deviceKeyValue = "NOKIA";
 
@@ -19,7 +19,7 @@ namespace Nokia.RallaLia.Gadget.Business
             // predefined keys are not actually closed.
             using (RegistryKey localMachine = Registry.LocalMachine)
             {
-                using (RegistryKey subKey = localMachine.OpenSubKey(manifacturerKeyPath))
+                using (RegistryKey subKey = localMachine.OpenSubKey(manufacturerKeyPath))
                 {
                     if (subKey != null)
                     {
@@ -39,7 +39,7 @@ namespace Nokia.RallaLia.Gadget.Business
         // overwrite the default values for TESTING purposes only
         internal void SetRegistryEntries(string keyPath, string keyName, string keyValue)
         {
-            manifacturerKeyPath = keyPath;
+            manufacturerKeyPath = keyPath;
             deviceKeyName = keyName;
             deviceKeyValue = keyValue;
         }

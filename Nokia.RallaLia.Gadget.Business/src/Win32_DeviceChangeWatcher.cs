@@ -71,7 +71,7 @@ namespace Nokia.RallaLia.Gadget.Business
         /// Volatile because StopWatching sets it on another thread while the listening loop reads
         /// it.
         /// </summary>
-        private volatile bool m_WatcherShoudStop = false;
+        private volatile bool m_WatcherShouldStop = false;
 
 
         public delegate void DeviceInsertedEventHandler(EventArgs e);
@@ -81,17 +81,17 @@ namespace Nokia.RallaLia.Gadget.Business
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                deviceInserted += value;
+                deviceChanged += value;
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                deviceInserted -= value;
+                deviceChanged -= value;
             }
         }
 
-        private event DeviceInsertedEventHandler deviceInserted;
+        private event DeviceInsertedEventHandler deviceChanged;
 
         /// <summary>
         /// Starts watching the device change events
@@ -99,11 +99,11 @@ namespace Nokia.RallaLia.Gadget.Business
         public virtual void StartWatching()
         {
             // Once stopped, an instance never starts again.
-            if (m_WatcherShoudStop)
+            if (m_WatcherShouldStop)
             {
                 return;
             }
-            m_WatcherShoudStop = false;
+            m_WatcherShouldStop = false;
             // WITHIN 3 makes WMI poll every 3 s. The 3 s timeout makes WaitForNextEvent throw
             // ManagementException, so the loop checks the stop flag at least that often. A block
             // size of 1 delivers events one at a time.
@@ -121,7 +121,7 @@ namespace Nokia.RallaLia.Gadget.Business
         {
             try
             {
-                while (!m_WatcherShoudStop)
+                while (!m_WatcherShouldStop)
                 {
                     try
                     {
@@ -208,7 +208,7 @@ namespace Nokia.RallaLia.Gadget.Business
             // Runs on its own thread, outside deviceEventTimeLock, so slow subscribers do not
             // delay event processing.
             // Read once, so a subscriber leaving on another thread cannot null it before the call.
-            DeviceInsertedEventHandler subscribers = this.deviceInserted;
+            DeviceInsertedEventHandler subscribers = this.deviceChanged;
             if (subscribers != null)
             {
                 subscribers(new EventArgs());
@@ -226,8 +226,8 @@ namespace Nokia.RallaLia.Gadget.Business
             // The subtraction is unsigned and happens before conversion. An arrival older than the
             // removal wraps to a huge value and fails the upper bound. The >= 0 test alone never
             // rejects it.
-            double diffInNanoSecond = this.deviceArrivalEventTime - this.deviceRemovalEventTime;
-            return diffInNanoSecond >= 0 && diffInNanoSecond < (REMOVAL_ARRIVAL_EVENTS_CLOSE_ENOUGH_IN_SECONDS * TIMES_TO_100_NANOSECONDS);
+            double diffIn100Nanoseconds = this.deviceArrivalEventTime - this.deviceRemovalEventTime;
+            return diffIn100Nanoseconds >= 0 && diffIn100Nanoseconds < (REMOVAL_ARRIVAL_EVENTS_CLOSE_ENOUGH_IN_SECONDS * TIMES_TO_100_NANOSECONDS);
         }
 
         private bool IsDeviceChangedEventTooClose()
@@ -238,8 +238,8 @@ namespace Nokia.RallaLia.Gadget.Business
                 return false;
             }
 
-            double diffInNanoSecond = this.deviceArrivalEventTime - this.deviceChangeEventSentTime;
-            return diffInNanoSecond < (DEVICE_CHANGED_AND_ARRIVAL_EVENTS_TOO_CLOSE_IN_SECONDS * TIMES_TO_100_NANOSECONDS);
+            double diffIn100Nanoseconds = this.deviceArrivalEventTime - this.deviceChangeEventSentTime;
+            return diffIn100Nanoseconds < (DEVICE_CHANGED_AND_ARRIVAL_EVENTS_TOO_CLOSE_IN_SECONDS * TIMES_TO_100_NANOSECONDS);
         }
 
 
@@ -247,7 +247,7 @@ namespace Nokia.RallaLia.Gadget.Business
         {
             log.Debug("StopWatching called");
             // Only sets the flag. The loop exits and stops the watcher within one 3 s timeout.
-            m_WatcherShoudStop = true;
+            m_WatcherShouldStop = true;
         }
 
         #region IDisposable methods
