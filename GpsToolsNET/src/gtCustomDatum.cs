@@ -15,7 +15,7 @@ namespace GpsToolsNET
 
         public bool Compare(gtCustomDatum d)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (d == null)
             {
                 m_set_err(1, "No datum to compare with");
@@ -27,7 +27,7 @@ namespace GpsToolsNET
 
         public void SetEllipsoid(double a, double inv_f)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (!(a > 0) || !(inv_f == 0 || inv_f > 1))
                 m_set_err(1, "Invalid ellipsoid");
             else

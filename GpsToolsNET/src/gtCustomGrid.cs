@@ -21,7 +21,7 @@ namespace GpsToolsNET
 
         public bool Compare(gtCustomGrid g)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (g == null)
             {
                 m_set_err(1, "No grid to compare with");
@@ -37,7 +37,7 @@ namespace GpsToolsNET
         public short GetDatumInx() { return m_datum_inx; }
         public void SetDatumInx(short v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (v < (short)Datum.WGS_84 || v > (short)Datum.JTSK_DATUM)
                 m_set_err(1, "Unknown datum");
             else
@@ -54,7 +54,7 @@ namespace GpsToolsNET
         public int GetAlgorithm() { return m_algorithm; }
         public void SetAlgorithm(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (!Enum.IsDefined(typeof(Algorithm), v))
                 m_set_err(1, "Unknown algorithm");
             else

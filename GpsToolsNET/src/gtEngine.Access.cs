@@ -104,7 +104,7 @@ return ((gtSatellites) m_wait_last (6, timeout));
 private gtObject m_wait_last (int kind, int timeout)
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 gtEvent ev = kind == 5 ? m_gps_fix_event : kind == 6 ? m_satellites_event :

@@ -179,7 +179,7 @@ m_form_sync.Close ();
 public void SetAllEventsGeneric (bool v)
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 m_all_events_generic = v;
@@ -192,7 +192,7 @@ m_all_events_generic = v;
 public void SetPortEnabled (bool v)
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 if (!m_check_license ())
@@ -255,7 +255,7 @@ m_multi_enabled = v;
 public void SetChecksumMandatory (bool v)
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 m_nmea_parser.SetChecksumMandatory (v);
@@ -269,7 +269,7 @@ m_nmea_serial.SetChecksumMandatory (v);
 public short GetGpsDatum ()
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 return (m_datum_inx);
@@ -282,7 +282,7 @@ return (m_datum_inx);
 public gtComStatus GetComStatus ()
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 EnterLock ();
@@ -313,7 +313,7 @@ return (m_form_sync);
 public void SetEventFetchMode (bool v)
 {
 if (m_err_num != 0) {
-	m_clear_err0 ();
+	m_clear_err ();
 }
 
 m_ef_mode = v;

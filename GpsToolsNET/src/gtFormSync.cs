@@ -34,7 +34,7 @@ namespace GpsToolsNET
         }
         public override void Close()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             EnterLock();
             m_sync_list.Close();
             ExitLock();

@@ -184,13 +184,13 @@ namespace GpsToolsNET
         {
             bool done = false; try { 
             if (0 != a.m_err_num)
-                a.m_clear_err0();
+                a.m_clear_err();
 
             int n = a.m_FixType;
             m_FixType = n;
 
             if (0 != a.m_err_num)
-                a.m_clear_err0();
+                a.m_clear_err();
 
             gtDateTime src_date = a.m_pDate;
             if (src_date != null) src_date.AddReference();
@@ -199,7 +199,7 @@ namespace GpsToolsNET
             m_pDate = date;
 
             if (0 != a.m_err_num)
-                a.m_clear_err0();
+                a.m_clear_err();
 
             gtPosition src_pos = a.m_pPosition;
             gtPosition copy_pos;
@@ -217,7 +217,7 @@ namespace GpsToolsNET
         public gtDateTime GetUTC()
         {
             if (m_err_num != 0)
-                m_clear_err0();
+                m_clear_err();
 
             gtDateTime date = m_pDate;
             if (date != null)
@@ -230,7 +230,7 @@ namespace GpsToolsNET
         public int GetFixType()
         {
             if (m_err_num != 0)
-                m_clear_err0();
+                m_clear_err();
 
             return (this.m_FixType);
         }
@@ -238,7 +238,7 @@ namespace GpsToolsNET
         public gtPosition GetPosition()
         {
 	        if (m_err_num != 0) 
-                m_clear_err0();
+                m_clear_err();
 
             gtPosition pos = m_pPosition;
             gtPosition copy_pos;
@@ -256,7 +256,7 @@ namespace GpsToolsNET
         public gtPosition GetPositionNoCopy()
         {
 	        if (m_err_num != 0) 
-                m_clear_err0();
+                m_clear_err();
 
             gtPosition pos = m_pPosition;
             if (pos != null)

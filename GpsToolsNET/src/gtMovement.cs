@@ -78,13 +78,13 @@ using System.Runtime.InteropServices;
     			bool bValue;
     
     			m_init();
-    			if (a.m_err_num != 0) a.m_clear_err0();
+    			if (a.m_err_num != 0) a.m_clear_err();
     			dValue = a.m_heading;
     			m_heading = dValue;
-    			if (a.m_err_num != 0) a.m_clear_err0();
+    			if (a.m_err_num != 0) a.m_clear_err();
     			dValue = a.m_magnetic_variation;
     			m_magnetic_variation = dValue;
-    			if (a.m_err_num != 0) a.m_clear_err0();
+    			if (a.m_err_num != 0) a.m_clear_err();
     			bValue = a.m_valid;
     			m_valid = bValue;
     			m_ground_speed = a.GetGroundSpeed(0);
@@ -163,7 +163,7 @@ using System.Runtime.InteropServices;
      */
     public double GetHeading()
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			return m_heading;
     		} /* GetHeading */
 
@@ -185,7 +185,7 @@ using System.Runtime.InteropServices;
      */
     public double GetMagneticVariation()
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			return m_magnetic_variation;
     		} /* GetMagneticVariation */
 
@@ -208,7 +208,7 @@ using System.Runtime.InteropServices;
     [return: MarshalAs(UnmanagedType.U1)]
     public bool GetValid()
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			return m_valid;
     		} /* GetValid */
 
@@ -231,7 +231,7 @@ using System.Runtime.InteropServices;
      */
     public void SetVelocity(double east, double north, double up)
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     		} /* SetVelocity */
 
     /*
@@ -254,7 +254,7 @@ using System.Runtime.InteropServices;
      */
     public void SetGroundSpeed(double v)
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			m_ground_speed = v;
     		} /* SetGroundSpeed */
 
@@ -277,7 +277,7 @@ using System.Runtime.InteropServices;
      */
     public void SetHeading(double v)
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			m_heading = v;
     		} /* SetHeading */
 
@@ -300,7 +300,7 @@ using System.Runtime.InteropServices;
      */
     public void SetMagneticVariation(double v)
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			m_magnetic_variation = v;
     		} /* SetMagneticVariation */
 
@@ -323,7 +323,7 @@ using System.Runtime.InteropServices;
      */
     public void SetValid([MarshalAs(UnmanagedType.U1)] bool v)
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			m_valid = v;
     		} /* SetValid */
 
@@ -342,7 +342,7 @@ using System.Runtime.InteropServices;
      */
     public void GetSentence(gtNmeaSentence sentence)
     {
-    			if (m_err_num != 0) m_clear_err0();
+    			if (m_err_num != 0) m_clear_err();
     			if (sentence != null && sentence.GetCmd() != (short)NMEA_CMD.NMEA_CMD_RMC)
     			{
     				sentence.GetCmd();
@@ -369,7 +369,7 @@ using System.Runtime.InteropServices;
         /// </summary>
         public double GetGroundSpeed(int frm)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             switch (frm)
             {
                 case 1: return m_ground_speed * 0.51444341959472;

@@ -128,7 +128,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		return m_bValid;
     	}
@@ -143,7 +143,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		// The dirty flag is set only on a real change, which avoids rebuilding the sentence on
     		// repeated identical writes.
@@ -164,7 +164,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		return m_bDifferentialFix;
     	} /* GetDifferentialFix */
@@ -179,7 +179,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		if (v != m_bDifferentialFix)
     		{
@@ -198,7 +198,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		return m_siSatellitesInView;
     	} /* GetSatellitesInView */
@@ -213,7 +213,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		// The comparison uses the full int, but the stored value is truncated to short; a
     		// value above 32767 wraps, for example 40000 is stored as -25536.
@@ -234,7 +234,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		return m_dblHdop;
     	} /* GetHDOP */
@@ -249,7 +249,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		// This is an exact floating-point comparison, so a value that differs only by rounding
     		// still marks the sentence dirty.
@@ -270,7 +270,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     
     		{ gtDateTime pTmp = this.m_utc; if(pTmp != null) pTmp.AddReference(); }
@@ -289,7 +289,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     
     		if (utc != null)
@@ -322,7 +322,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		// Returns a separate copy, so the caller may change it without affecting this object;
     		// null when no position is set.
@@ -343,7 +343,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		if (m_position != null)
     		{
@@ -364,7 +364,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     		if (position != null)
     		{
@@ -409,7 +409,7 @@ using System.Runtime.InteropServices;
     	{
     		if (m_err_num != 0)
     		{
-    			m_clear_err0();
+    			m_clear_err();
     		}
     
     		// Sentences of any other type, or null, are ignored and leave the current contents

@@ -37,7 +37,7 @@ namespace GpsToolsNET
             gtNmeaSentence s;
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             if ((m_sentence != null) && (!System.Environment.HasShutdownStarted))
             {
@@ -67,7 +67,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             m_iFixType = v;
         }
@@ -75,7 +75,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             return m_iFixType;
         }
@@ -83,7 +83,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             m_dblPDOP = v;
         }
@@ -91,7 +91,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             return m_dblPDOP;
         }
@@ -99,7 +99,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             m_dblHDOP = v;
         }
@@ -107,7 +107,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             return m_dblHDOP;
         }
@@ -115,7 +115,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             m_dblVDOP = v;
         }
@@ -123,7 +123,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             return m_dblVDOP;
         }
@@ -156,7 +156,7 @@ namespace GpsToolsNET
             gtNmeaSentence s;
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             // A null sentence is ignored, and the previous values and sentence are kept.
             if (a != null)

@@ -48,7 +48,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             m_buf_end = 0;
             m_buf_start = 0;
@@ -68,7 +68,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
 
             ushort found_sentence;
@@ -208,7 +208,7 @@ namespace GpsToolsNET
         {
             if (0 != m_err_num)
             {
-                m_clear_err0();
+                m_clear_err();
             }
 
             short i;
@@ -249,7 +249,7 @@ namespace GpsToolsNET
         {
             if (0 != m_err_num)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             short i;
             sbyte b;
@@ -292,7 +292,7 @@ namespace GpsToolsNET
         {
             if (0 != m_err_num)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             m_checksum_mandatory = v;
         }
@@ -430,7 +430,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtNmeaSentence ReadSentence()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             short len = m_sentence_len();
             char[] text = new char[len];
             for (int i = 0; i < len; i++)

@@ -108,7 +108,7 @@ namespace GpsToolsNET
         /// </summary>
         public void SetGroundSpeed(double speed, int frm)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double val = 0;
             switch (frm)
             {
@@ -135,10 +135,10 @@ namespace GpsToolsNET
         /// </summary>
         public void SetVelocity(double east, double north)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double heading;
             double speed = Math.Sqrt(east * east + north * north);
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_ground_speed = speed / kts_to_mps;
             m_sentence_dirty = true;
             // A zero vector has no direction, so the heading is forced to 0 instead of using the
@@ -154,7 +154,7 @@ namespace GpsToolsNET
             if (bearing < 0)
                 bearing += 2 * Math.PI;
             heading = bearing * 180.0 / Math.PI;
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (m_heading != heading)
             {
                 m_heading = heading;
@@ -204,7 +204,7 @@ namespace GpsToolsNET
         }
         public void SetHeading(double heading)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (m_heading != heading)
             {
                 m_heading = heading;
@@ -217,7 +217,7 @@ namespace GpsToolsNET
         }
         public void SetMagneticVariation(double variation)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (m_magnetic_variation != variation)
             {
                 m_magnetic_variation = variation;
@@ -243,7 +243,7 @@ namespace GpsToolsNET
         /// </summary>
         public void SetPosition(gtPosition position)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (position != null)
                 position.AddReference();
             if (m_position != null && !Environment.HasShutdownStarted)

@@ -23,20 +23,20 @@ namespace GpsToolsNET
 
         public short GetCmd()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return (short)(Array.IndexOf(m_cmds, GetCmdStr().NETGetString()) + 1);
         }
 
         public gtString GetField(short inx)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (inx < 0 || inx >= m_fields.Count) return null;
             return new gtString(m_fields[inx]);
         }
 
         public void SetField(short inx, gtString value)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (inx < 0)
             {
                 m_set_err(1, "Field index out of range");
@@ -48,7 +48,7 @@ namespace GpsToolsNET
 
         public short GetCount()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return (short)m_fields.Count;
         }
 
@@ -59,7 +59,7 @@ namespace GpsToolsNET
 
         public double GetFieldAsDouble(int inx)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double d;
             if (inx < 0 || inx >= m_fields.Count || !double.TryParse(m_fields[inx], NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                 return 0;
@@ -71,7 +71,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtString GetCmdStr()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             string c = m_fields[0];
             return new gtString(c.Length > 3 && m_start == '$' && c[0] != 'P' ? c.Substring(2) : c);
         }
@@ -81,7 +81,7 @@ namespace GpsToolsNET
         /// </summary>
         public void SetCmdStr(gtString cmd)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             string c = cmd != null ? cmd.NETGetString() ?? string.Empty : string.Empty;
             string old = m_fields[0];
             m_fields[0] = c.Length == 3 ? (old.Length > 3 ? old.Substring(0, 2) : "GP") + c : c;
@@ -89,7 +89,7 @@ namespace GpsToolsNET
 
         public gtString GetFullCmdStr()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return new gtString(m_fields[0]);
         }
 
@@ -98,7 +98,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtString GetSentence(bool crlf)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             string body = string.Join(",", m_fields.ToArray());
             byte sum = 0;
             foreach (char ch in body) sum ^= (byte)ch;
@@ -110,7 +110,7 @@ namespace GpsToolsNET
         /// </summary>
         public void SetSentence(gtString sentence)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             string s = sentence != null ? (sentence.NETGetString() ?? string.Empty).TrimEnd('\r', '\n') : string.Empty;
             m_start = '$';
             if (s.Length > 0 && (s[0] == '$' || s[0] == '!'))

@@ -63,7 +63,7 @@ namespace GpsToolsNET
 
         public override void Close()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             if (m_thread.IsOpened())
             {
@@ -145,13 +145,13 @@ namespace GpsToolsNET
 
         public void SetBaudRate(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             // Under the lock, as the worker may destroy the serial object on a timeout.
             EnterLock();
             if (m_serial_ex != null)
             {
-                if (m_err_num != 0) m_clear_err0();
+                if (m_err_num != 0) m_clear_err();
                 m_serial_ex.SetBaudRate(v);
             }
             ExitLock();
@@ -231,7 +231,7 @@ namespace GpsToolsNET
         public unsafe void Write(gtString str)
         {
             sbyte* buffer;
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             int i;
             int length = str.Len();
@@ -254,7 +254,7 @@ namespace GpsToolsNET
 
         public unsafe void Write(sbyte* buf, int len)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             EnterLock();
             if (m_serial_ex != null)
@@ -270,7 +270,7 @@ namespace GpsToolsNET
 
         public void Flush()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
         }
 
         public gtEvent GetTimeoutEvent()

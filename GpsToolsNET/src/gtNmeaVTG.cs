@@ -79,7 +79,7 @@ namespace GpsToolsNET
         {
             if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
             }
             // The east and north components are combined into one ground speed; dividing by
             // 0.514443419594720 stores it in knots, the unit every getter and setter here converts

@@ -79,7 +79,7 @@ namespace GpsToolsNET
         public int GetErrNum() { return m_err_num; }
         public char[] GetErrDesc() { return m_err_desc.ToCharArray(); }
 
-        public void m_clear_err0()
+        public void m_clear_err()
         {
             m_err_num = 0;
             m_err_desc = string.Empty;

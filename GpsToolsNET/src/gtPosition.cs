@@ -55,9 +55,9 @@ namespace GpsToolsNET
 
         public gtPosition Copy()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             gtPosition p = (gtPosition)MemberwiseClone();
-            p.m_clear_err0();
+            p.m_clear_err();
             return p;
         }
 
@@ -67,12 +67,12 @@ namespace GpsToolsNET
         /// <summary>Earth radius (metres) of the great-circle and flat methods: the mean radius of WGS 84.</summary>
         public const double EARTH_RADIUS = 6371008.8;
 
-        public double GetLatitudeRads() { if (m_err_num != 0) m_clear_err0(); return m_lat; }
-        public void SetLatitudeRads(double v) { if (m_err_num != 0) m_clear_err0(); m_lat = v; m_modified_count++; }
-        public double GetLongitudeRads() { if (m_err_num != 0) m_clear_err0(); return m_lon; }
-        public void SetLongitudeRads(double v) { if (m_err_num != 0) m_clear_err0(); m_lon = v; m_modified_count++; }
-        public short GetDatum() { if (m_err_num != 0) m_clear_err0(); return m_datum_inx; }
-        public short GetGrid() { if (m_err_num != 0) m_clear_err0(); return m_grid_inx; }
+        public double GetLatitudeRads() { if (m_err_num != 0) m_clear_err(); return m_lat; }
+        public void SetLatitudeRads(double v) { if (m_err_num != 0) m_clear_err(); m_lat = v; m_modified_count++; }
+        public double GetLongitudeRads() { if (m_err_num != 0) m_clear_err(); return m_lon; }
+        public void SetLongitudeRads(double v) { if (m_err_num != 0) m_clear_err(); m_lon = v; m_modified_count++; }
+        public short GetDatum() { if (m_err_num != 0) m_clear_err(); return m_datum_inx; }
+        public short GetGrid() { if (m_err_num != 0) m_clear_err(); return m_grid_inx; }
 
         /// <summary>How many times the position, altitude, datum, grid or zone has been changed.</summary>
         public int GetModifiedCount() { return m_modified_count; }
@@ -83,7 +83,7 @@ namespace GpsToolsNET
         /// </summary>
         public double GetAltitude(short frm)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (frm == 0) return m_alt;
             if (frm == 1) return m_alt / FOOT;
             m_set_err(1, "Unknown altitude format");
@@ -92,7 +92,7 @@ namespace GpsToolsNET
 
         public void SetAltitude(double v, short frm)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (frm != 0 && frm != 1) { m_set_err(1, "Unknown altitude format"); return; }
             m_alt = frm == 1 ? v * FOOT : v;
             m_modified_count++;
@@ -111,14 +111,14 @@ namespace GpsToolsNET
         /// <summary>Degrees, minutes, seconds (all positive) and hemisphere N or S.</summary>
         public void GetLatitudeDMS(out short d, out short m, out double s, out gtString h)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_dms(m_lat, "N", "S", out d, out m, out s, out h);
         }
 
         /// <summary>Degrees, minutes, seconds (all positive) and hemisphere E or W.</summary>
         public void GetLongitudeDMS(out short d, out short m, out double s, out gtString h)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_dms(m_lon, "E", "W", out d, out m, out s, out h);
         }
 
@@ -153,14 +153,14 @@ namespace GpsToolsNET
         /// <summary>Latitude as text in format frm (0 decimal degrees, 1 degrees and minutes, 2 DMS).</summary>
         public gtString GetLatitudeString(short frm)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return m_angle_string(m_lat, frm, "N", "S");
         }
 
         /// <summary>Longitude as text in format frm (0 decimal degrees, 1 degrees and minutes, 2 DMS).</summary>
         public gtString GetLongitudeString(short frm)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return m_angle_string(m_lon, frm, "E", "W");
         }
 
@@ -182,7 +182,7 @@ namespace GpsToolsNET
         /// <summary>Sets the latitude from degrees, minutes, seconds and hemisphere (N, S or empty).</summary>
         public void SetLatitudeDMS(double d, double m, double s, gtString h)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double v = m_from_dms(d, m, s, h, "N", "S", 90);
             if (m_err_num == 0) { m_lat = v; m_modified_count++; }
         }
@@ -190,7 +190,7 @@ namespace GpsToolsNET
         /// <summary>Sets the longitude from degrees, minutes, seconds and hemisphere (E, W or empty).</summary>
         public void SetLongitudeDMS(double d, double m, double s, gtString h)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double v = m_from_dms(d, m, s, h, "E", "W", 180);
             if (m_err_num == 0) { m_lon = v; m_modified_count++; }
         }
@@ -232,7 +232,7 @@ namespace GpsToolsNET
         /// </summary>
         public void SetDatum(short v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_convert(v, m_custom_datum);
         }
 
@@ -250,26 +250,26 @@ namespace GpsToolsNET
 
         public bool IsSameDatum(gtPosition p)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return !m_no_position(p) && m_same_datum(p);
         }
 
         /// <summary>Converts this position to the datum (and custom datum) of p.</summary>
         public void MakeSameDatum(gtPosition p)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (!m_no_position(p) && !m_same_datum(p)) m_convert(p.m_datum_inx, p.m_custom_datum);
         }
 
         public gtCustomDatum GetCustomDatum() { return m_custom_datum; }
 
         /// <summary>Sets the datum that CUSTOM_DATUM names; the held coordinates are not converted.</summary>
-        public void SetCustomDatum(gtCustomDatum v) { if (m_err_num != 0) m_clear_err0(); m_custom_datum = v; m_modified_count++; }
+        public void SetCustomDatum(gtCustomDatum v) { if (m_err_num != 0) m_clear_err(); m_custom_datum = v; m_modified_count++; }
 
         public gtCustomGrid GetCustomGrid() { return m_custom_grid; }
 
         /// <summary>Sets the grid that CUSTOM_GRID names; set Grid afterwards to convert into its datum.</summary>
-        public void SetCustomGrid(gtCustomGrid v) { if (m_err_num != 0) m_clear_err0(); m_custom_grid = v; m_modified_count++; }
+        public void SetCustomGrid(gtCustomGrid v) { if (m_err_num != 0) m_clear_err(); m_custom_grid = v; m_modified_count++; }
 
         // ---- Grids ----
 
@@ -279,7 +279,7 @@ namespace GpsToolsNET
         /// </summary>
         public void SetGrid(short v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (v != (short)Grid.NO_GRID)
             {
                 short gd; gtCustomDatum gcd; string src;
@@ -337,14 +337,14 @@ namespace GpsToolsNET
         /// </summary>
         public double GetNorthing()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double n, e; gtGridDef g; gtDatumDef d;
             return m_grid_xy(out n, out e, out g, out d) ? n : 0;
         }
 
         public double GetEasting()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double n, e; gtGridDef g; gtDatumDef d;
             return m_grid_xy(out n, out e, out g, out d) ? e : 0;
         }
@@ -352,19 +352,19 @@ namespace GpsToolsNET
         /// <summary>Moves the position to grid coordinate v, keeping the other; this fixes the zone.</summary>
         private void m_set_grid_xy(double v, bool north)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double n, e; gtGridDef g; gtDatumDef d;
             if (!m_grid_xy(out n, out e, out g, out d))
             {
                 if (g == null) return;
-                m_clear_err0();
+                m_clear_err();
                 if (double.IsNaN(n + e) || double.IsInfinity(n + e)) { n = g.m_y0 / g.m_unit; e = g.m_x0 / g.m_unit; }
             }
             if (north) n = v; else e = v;
             if (m_set_ne(g, d, n, e)) return;
             // The other coordinate, taken from a position far off the grid, may have no inverse:
             // retry with the false origin's.
-            m_clear_err0();
+            m_clear_err();
             if (north) e = g.m_x0 / g.m_unit; else n = g.m_y0 / g.m_unit;
             m_set_ne(g, d, n, e);
         }
@@ -385,7 +385,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtString GetZoneStr()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             string z = m_zone_now();
             return z == null ? null : new gtString(z);
         }
@@ -393,7 +393,7 @@ namespace GpsToolsNET
         /// <summary>Fixes the zone (UTM zone, DHDN zone, state plane FIPS code); empty makes it automatic.</summary>
         public void SetZoneStr(gtString v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             short gd; gtCustomDatum gcd; string src, err;
             string z = v == null ? null : v.NETGetString();
             if (gtGridDef.Info(m_grid_inx, m_custom_grid, out gd, out gcd, out src) != null || !src.StartsWith("zone") && !src.StartsWith("spcs"))
@@ -410,7 +410,7 @@ namespace GpsToolsNET
 
         public bool IsSameGrid(gtPosition p)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (m_no_position(p)) return false;
             return m_grid_inx == p.m_grid_inx && m_zone_now() == p.m_zone_now() && (m_grid_inx != (short)Grid.CUSTOM_GRID ||
                 m_custom_grid == p.m_custom_grid || (m_custom_grid != null && m_custom_grid.Compare(p.m_custom_grid)));
@@ -419,7 +419,7 @@ namespace GpsToolsNET
         /// <summary>Converts this position into the grid (custom grid, zone) of p.</summary>
         public void MakeSameGrid(gtPosition p)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (m_no_position(p)) return;
             if (p.m_grid_inx == (short)Grid.CUSTOM_GRID) m_custom_grid = p.m_custom_grid;
             SetGrid(p.m_grid_inx);
@@ -474,7 +474,7 @@ namespace GpsToolsNET
         /// </summary>
         public double Distance(gtPosition p, int method)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             gtPosition q = m_other(p);
             if (q == null) return 0;
             double dn, de;
@@ -494,7 +494,7 @@ namespace GpsToolsNET
         /// </summary>
         public double BearingDeg(gtPosition p, int method)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             gtPosition q = m_other(p);
             if (q == null) return 0;
             double b, dn, de;
@@ -523,7 +523,7 @@ namespace GpsToolsNET
         /// </summary>
         public void MoveDeg(double dist, double bearing, int method)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             double t = bearing * D2R, dd = dist;
             switch ((DistanceMethod)method)
             {

@@ -34,13 +34,13 @@ namespace GpsToolsNET
             bool done = false;
             try
             {
-                if (a.m_err_num != 0) a.m_clear_err0();
+                if (a.m_err_num != 0) a.m_clear_err();
                 double n = a.m_HDOP;
                 m_HDOP = n;
-                if (a.m_err_num != 0) a.m_clear_err0();
+                if (a.m_err_num != 0) a.m_clear_err();
                 double n2 = a.m_VDOP;
                 m_VDOP = n2;
-                if (a.m_err_num != 0) a.m_clear_err0();
+                if (a.m_err_num != 0) a.m_clear_err();
                 double n3 = a.m_PDOP;
                 m_PDOP = n3;
                 done = true;
@@ -77,32 +77,32 @@ namespace GpsToolsNET
         }
         public double GetHDOP()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return m_HDOP;
         }
         public double GetVDOP()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return m_VDOP;
         }
         public double GetPDOP()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             return m_PDOP;
         }
         public void SetHDOP(double v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_HDOP = v;
         }
         public void SetVDOP(double v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_VDOP = v;
         }
         public void SetPDOP(double v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             m_PDOP = v;
         }
         /// <summary>
@@ -111,7 +111,7 @@ namespace GpsToolsNET
         /// </summary>
         public void GetSentence(gtNmeaSentence to_build)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             if (to_build == null) return;
             if (to_build.GetCmd() != (short)NMEA_CMD.NMEA_CMD_GSA) return;
             gtString hd = new gtString(m_HDOP, 1);

@@ -8,7 +8,7 @@ namespace GpsToolsNET
     {
         public gtRegKey CreateSubKey(gtString key_name)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             try
             {
                 return new gtRegKey(m_hkey.CreateSubKey(key_name.NETGetString()));
@@ -22,7 +22,7 @@ namespace GpsToolsNET
 
         public void DeleteSubKey(gtString key_name)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             try
             {
                 m_hkey.DeleteSubKey(key_name.NETGetString());
@@ -35,7 +35,7 @@ namespace GpsToolsNET
 
         public void DeleteSubKeyTree(gtString key_name)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             try
             {
                 m_hkey.DeleteSubKeyTree(key_name.NETGetString());
@@ -48,7 +48,7 @@ namespace GpsToolsNET
 
         public void DeleteValue(gtString value_name)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             try
             {
                 m_hkey.DeleteValue(value_name.NETGetString());
@@ -64,7 +64,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtVariant GetValue(gtString value_name)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             object v;
             try
             {
@@ -91,7 +91,7 @@ namespace GpsToolsNET
         /// </summary>
         public gtRegKey OpenSubKey(gtString key_name, bool read_only)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             try
             {
                 RegistryKey k = m_hkey.OpenSubKey(key_name.NETGetString(), !read_only);
@@ -109,7 +109,7 @@ namespace GpsToolsNET
         /// </summary>
         public void CopyKey(gtRegKey src_key, bool recursive)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             try
             {
                 m_copy(src_key.m_hkey, m_hkey, recursive);

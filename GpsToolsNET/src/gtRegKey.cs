@@ -26,7 +26,7 @@ namespace GpsToolsNET {
         /// </summary>
         public override void Close() {
             if (m_err_num != 0) {
-                m_clear_err0();
+                m_clear_err();
             }
             RegistryKey hkey = m_hkey;
             if (hkey != null) {

@@ -136,7 +136,7 @@ internal partial class gtSatellites : gtObject
 	{
 		if (m_err_num != 0)
 		{
-			m_clear_err0();
+			m_clear_err();
 		}
 		return (short)m_list.Count();
 	}
@@ -146,7 +146,7 @@ public bool Build(gtNmeaSentence p_sentence)
 	{
 		if (m_err_num != 0)
 		{
-			m_clear_err0();
+			m_clear_err();
 		}
 		if (p_sentence == null)
 		{
@@ -262,7 +262,7 @@ if(pSat != null && System.Environment.HasShutdownStarted == false && pSat.Releas
     /// </summary>
     public gtSatellite Item(short index)
     {
-        if (m_err_num != 0) m_clear_err0();
+        if (m_err_num != 0) m_clear_err();
         gtSatellite sat = (gtSatellite)m_list.GetByIndex(index);
         if (sat == null) m_set_err(1, "Satellite index out of range");
         return sat;

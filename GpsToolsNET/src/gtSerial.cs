@@ -24,7 +24,7 @@ namespace GpsToolsNET {
         }
         public override void Close() {
             if (m_err_num != 0) {
-                m_clear_err0();
+                m_clear_err();
             }
             int port_handle = m_port_handle;
             if (port_handle != 0) {

@@ -53,7 +53,7 @@ namespace GpsToolsNET
 
         public override void Close()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             // The lock covers only the handle check and the open flag; it is released before
             // stopping the thread, which may itself need the lock to finish.
@@ -109,7 +109,7 @@ namespace GpsToolsNET
 
         public void SetBaudRate(int baud_rate)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             // The value is stored even while closed and applied to the device only when a handle
             // exists.
@@ -120,7 +120,7 @@ namespace GpsToolsNET
 
         public int GetBaudRate()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_baud_rate;
         }
@@ -138,7 +138,7 @@ namespace GpsToolsNET
 
         public void SetPrefix(gtString strPrefix)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             // The new prefix gains a reference before the old one is released, so passing the
             // current prefix again does not free it.
@@ -159,7 +159,7 @@ namespace GpsToolsNET
 
         public gtString GetPrefix()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
             
             // The caller receives its own reference and must release it.
             var result = _m_strPrefix;
@@ -170,14 +170,14 @@ namespace GpsToolsNET
 
         public int GetPort()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_port;
         }
 
         public void SetParity(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_parity = v;
             if (m_port_handle != 0) m_init_dcb();
@@ -185,21 +185,21 @@ namespace GpsToolsNET
 
         public int GetParity()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_parity;
         }
 
         public int GetStopBits()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_stop_bits;
         }
 
         public void SetStopBits(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_stop_bits = v;
             if (m_port_handle != 0)
@@ -208,14 +208,14 @@ namespace GpsToolsNET
 
         public int GetByteSize()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_byte_size;
         }
 
         public void SetByteSize(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_byte_size = v;
             if (m_port_handle != 0)
@@ -224,14 +224,14 @@ namespace GpsToolsNET
 
         public int GetHandshake()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_handshake;
         }
 
         public void SetHandshake(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_handshake = v;
             if (m_port_handle != 0)
@@ -241,7 +241,7 @@ namespace GpsToolsNET
         [return: MarshalAs(UnmanagedType.U1)]
         public bool GetRTS()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_rts;
         }
@@ -249,7 +249,7 @@ namespace GpsToolsNET
         [return: MarshalAs(UnmanagedType.U1)]
         public bool GetDTR()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_dtr;
         }
@@ -259,12 +259,12 @@ namespace GpsToolsNET
         /// </summary>
         public void SetInfraRed([MarshalAs(UnmanagedType.U1)] bool v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
         }
 
         public void SetWriteTimeout(int v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_write_timeout = v;
             // Timeouts are reapplied at once, without checking whether a handle is open.
@@ -429,7 +429,7 @@ namespace GpsToolsNET
 
         public void Purge([MarshalAs(UnmanagedType.U1)] bool purge_read, [MarshalAs(UnmanagedType.U1)] bool purge_write)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             // Does nothing while the port is closed.
             if (m_port_handle != 0)

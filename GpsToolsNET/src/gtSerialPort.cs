@@ -86,7 +86,7 @@ namespace GpsToolsNET
         /// </summary>
         public void Open(int port, int baud_rate)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             Close();
 
@@ -252,7 +252,7 @@ namespace GpsToolsNET
         /// </summary>
         public void Open()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             Close();
             m_nmea_parser = new gtNmeaParser();

@@ -27,7 +27,7 @@ namespace GpsToolsNET
 
         public void Open(gtString Name)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             if (Name != null)
             {
@@ -58,7 +58,7 @@ namespace GpsToolsNET
 
         public override void Close()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_is_opened = false;
             if (m_thread.IsOpened())
@@ -75,21 +75,21 @@ namespace GpsToolsNET
         [return: MarshalAs(UnmanagedType.U1)]
         public bool GetMultiThreading()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             return m_multithreading;
         }
 
         public void SetMultiThreading([MarshalAs(UnmanagedType.U1)] bool v)
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             m_multithreading = v;
         }
 
         public void StartGpsGate()
         {
-            if (m_err_num != 0) m_clear_err0();
+            if (m_err_num != 0) m_clear_err();
 
             if (m_simple_handle != 0)
             {
@@ -101,7 +101,7 @@ namespace GpsToolsNET
 
         public unsafe void Write(gtDataObject data)
         {
-            if (m_err_num != 0)	m_clear_err0();
+            if (m_err_num != 0)	m_clear_err();
 
             if (data != null && m_simple_handle != 0)
             {
@@ -118,7 +118,7 @@ namespace GpsToolsNET
         public gtDataObject Read()
         {
             if(m_err_num != 0)
-                m_clear_err0();
+                m_clear_err();
 
             gtDataObject result;
             EnterLock();
@@ -234,7 +234,7 @@ namespace GpsToolsNET
             }
             else if (m_err_num != 0)
             {
-                m_clear_err0();
+                m_clear_err();
                 return false;
             }
 
