@@ -43,7 +43,7 @@ namespace GpsToolsNET
 
     internal unsafe delegate void fpSatellites(void* userData, gtSatellites satellites);
 
-    public delegate void GGA(NmeaGGA p0);
-    public delegate void GLL(NmeaGLL p0);
-    public delegate void Generic(NmeaSentence p0);
+    public delegate void GGA(NmeaGGA sender);
+    public delegate void GLL(NmeaGLL sender);
+    public delegate void Generic(NmeaSentence sender);
 }

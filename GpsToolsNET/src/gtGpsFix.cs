@@ -17,7 +17,7 @@ namespace GpsToolsNET
             m_pDate = null;
             m_pPosition = null;
             
-            gtDateTime d, d_b;
+            gtDateTime gll_utc, gga_utc;
 
             int cmd = p_sentence.GetCmd();
             switch (cmd)
@@ -61,7 +61,7 @@ namespace GpsToolsNET
                         gtNmeaGLL a_nmea_gll = new gtNmeaGLL(p_sentence, datum_inx);
 
                         m_pPosition = a_nmea_gll.GetPositionNoCopy();
-                        d = a_nmea_gll.GetUTC();
+                        gll_utc = a_nmea_gll.GetUTC();
                         
                         
                         if (false == a_nmea_gll.GetValid())
@@ -84,12 +84,12 @@ namespace GpsToolsNET
                         }
                         if (null != last_date)
                         {
-                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d.GetHour(), d.GetMinute(), d.GetSecond(), d.GetMillisecond());
+                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), gll_utc.GetHour(), gll_utc.GetMinute(), gll_utc.GetSecond(), gll_utc.GetMillisecond());
                         }
                         else
                         {
-                            if (null != d)
-                                d.AddReference();
+                            if (null != gll_utc)
+                                gll_utc.AddReference();
 
                             if (null != m_pDate && false == Environment.HasShutdownStarted)
                             {
@@ -100,14 +100,14 @@ namespace GpsToolsNET
                                 }
                                 m_pDate = null;
                             }
-                            m_pDate = d;
+                            m_pDate = gll_utc;
                         }
 
-                        if (null != d && false == Environment.HasShutdownStarted)
+                        if (null != gll_utc && false == Environment.HasShutdownStarted)
                         {
-                            if (0 == d.ReleaseObject())
+                            if (0 == gll_utc.ReleaseObject())
                             {
-                                d.Destroy();
+                                gll_utc.Destroy();
                             }
                         }
                         if (null != a_nmea_gll && false == Environment.HasShutdownStarted)
@@ -125,7 +125,7 @@ namespace GpsToolsNET
 
                         m_pPosition = a_nmea_gga.GetPositionNoCopy();
 
-                        d_b = a_nmea_gga.GetUTC();
+                        gga_utc = a_nmea_gga.GetUTC();
                         if (false == a_nmea_gga.GetValid())
                         {
                             m_FixType = 0;
@@ -138,12 +138,12 @@ namespace GpsToolsNET
 
                         if (null != last_date)
                         {
-                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), d_b.GetHour(), d_b.GetMinute(), d_b.GetSecond(), d_b.GetMillisecond());
+                            m_pDate = new gtDateTime(last_date.GetYear(), last_date.GetMonth(), last_date.GetDay(), gga_utc.GetHour(), gga_utc.GetMinute(), gga_utc.GetSecond(), gga_utc.GetMillisecond());
                         }
                         else
                         {
-                            if (null != d_b)
-                                d_b.AddReference();
+                            if (null != gga_utc)
+                                gga_utc.AddReference();
 
                             if (null != m_pDate && false == Environment.HasShutdownStarted)
                             {
@@ -154,14 +154,14 @@ namespace GpsToolsNET
                                 }
                                 m_pDate = null;
                             }
-                            m_pDate = d_b;
+                            m_pDate = gga_utc;
                         }
 
-                        if (null != d_b && false == Environment.HasShutdownStarted)
+                        if (null != gga_utc && false == Environment.HasShutdownStarted)
                         {
-                            if (0 == d_b.ReleaseObject())
+                            if (0 == gga_utc.ReleaseObject())
                             {
-                                d_b.Destroy();
+                                gga_utc.Destroy();
                             }
                         }
                         if (null != a_nmea_gga && false == Environment.HasShutdownStarted)

@@ -60,7 +60,7 @@ namespace GpsToolsNET
 
         /// <summary>
         /// Parse sentence from data in the buffer. Valid sentence
-        /// could be gotten by calling gtGetSentence(), it will
+        /// could be gotten by calling ReadSentence(), it will
         /// remain valid before next call to this function or Reset().
         /// </summary>
         /// <returns></returns>
@@ -71,7 +71,7 @@ namespace GpsToolsNET
                 m_clear_err();
             }
 
-            ushort found_sentence;
+            ushort scan_pos;
             ushort i;
             int idx;
             sbyte b;
@@ -103,11 +103,11 @@ namespace GpsToolsNET
                 }
 
                 //look for the CR LF that ends the sentence
-                found_sentence = m_buf_start;
+                scan_pos = m_buf_start;
                 p = 0;
                 while (true)
                 {
-                    idx = found_sentence % RING_GPS_BUFSZ;
+                    idx = scan_pos % RING_GPS_BUFSZ;
                     if (idx == m_buf_end % RING_GPS_BUFSZ)
                     {
                         return (false);
@@ -119,11 +119,11 @@ namespace GpsToolsNET
                         //a '?' ten bytes further on marks garbage, which is cut out of the buffer
                         keep_start = true;
                         j = 0;
-                        while ((found_sentence + j) % RING_GPS_BUFSZ != m_buf_end % RING_GPS_BUFSZ)
+                        while ((scan_pos + j) % RING_GPS_BUFSZ != m_buf_end % RING_GPS_BUFSZ)
                         {
                             if (j == 9)
                             {
-                                src_pos = found_sentence + 9;
+                                src_pos = scan_pos + 9;
                                 src_idx = src_pos % RING_GPS_BUFSZ;
                                 if (m_buf[src_idx] == '?')
                                 {
@@ -132,7 +132,7 @@ namespace GpsToolsNET
                                         j = j + 1;
                                         src_pos = src_pos + 1;
                                         src_idx = src_pos % RING_GPS_BUFSZ;
-                                        m_buf[(j + found_sentence - 10) % RING_GPS_BUFSZ] = m_buf[src_idx];
+                                        m_buf[(j + scan_pos - 10) % RING_GPS_BUFSZ] = m_buf[src_idx];
                                     }
                                     m_buf_end = (ushort)(m_buf_end - 10);
                                     keep_start = false;
@@ -153,27 +153,27 @@ namespace GpsToolsNET
 
                     if (!keep_start && (b == '$' || b == '!'))
                     {
-                        m_buf_start = found_sentence;
+                        m_buf_start = scan_pos;
                     }
 
-                    found_sentence = (ushort)(found_sentence + 1);
+                    scan_pos = (ushort)(scan_pos + 1);
                     p = b;
                 }
 
                 if (m_check_checksum((short)m_buf_start))
                 {
                     m_sentence_start = m_buf_start;
-                    m_sentence_end = (ushort)(found_sentence + 1);
+                    m_sentence_end = (ushort)(scan_pos + 1);
                     m_buf_start = m_sentence_end;
                     return (true);
                 }
-                m_buf_start = (ushort)(found_sentence + 1);
+                m_buf_start = (ushort)(scan_pos + 1);
             }
         }
             
         /// <summary>
         /// Write zero terminated string into stream buffer.
-        /// returns: true if all data written.
+        /// returns: true if a line end was written.
         /// </summary>
         public unsafe bool Write(sbyte *a)
         {
@@ -200,7 +200,7 @@ namespace GpsToolsNET
 
         /// <summary>
         /// Write string into stream buffer.
-        /// returns: true if all data written.
+        /// returns: true if a line end was written.
         /// </summary>
         /// <param name="a"></param>
         /// <returns></returns>
@@ -243,7 +243,7 @@ namespace GpsToolsNET
 
         /// <summary>
         /// Write required len of chars into stream buffer from buffer. The range should be valid, caller is responsible of that.
-        /// returns: true if all data written.
+        /// returns: true if a line end was written.
         /// </summary>
         public unsafe bool Write(sbyte* buf, int len)
         {
@@ -321,12 +321,10 @@ namespace GpsToolsNET
             bool r = true;
             ushort i = ((ushort)(inx + 1));
             sbyte a;
-            sbyte[] m_buf_l;
             sbyte computed;
       
             computed = 0;
-            m_buf_l = m_buf;
-            a = m_buf_l[i % RING_GPS_BUFSZ];
+            a = m_buf[i % RING_GPS_BUFSZ];
             i = (ushort)(i + 1);
 
             if (a != '*')
@@ -341,35 +339,35 @@ namespace GpsToolsNET
 
 
                     computed =(sbyte)( a ^ computed);
-                    a = m_buf_l[i % RING_GPS_BUFSZ];
+                    a = m_buf[i % RING_GPS_BUFSZ];
                     i = (ushort)(i + 1);
                 } while (a != '*');
             }
 
 
             sbyte top,bottom;
-            short aAs;
-            aAs = (short)(m_buf_l[i % RING_GPS_BUFSZ]);
+            short digit;
+            digit = m_buf[i % RING_GPS_BUFSZ];
 
 
-            if (aAs >= '0' && aAs <= '9')
+            if (digit >= '0' && digit <= '9')
             {
-                top = (sbyte)(aAs - '0');
+                top = (sbyte)(digit - '0');
             }
             else
             {
-                top = (sbyte)(aAs - '7');
+                top = (sbyte)(digit - '7');
             }
 
 
-            aAs = (m_buf_l[((i + 1) % RING_GPS_BUFSZ)]);
-            if (aAs >= '0' && aAs <= '9')
+            digit = (m_buf[((i + 1) % RING_GPS_BUFSZ)]);
+            if (digit >= '0' && digit <= '9')
             {
-                bottom = (sbyte)(aAs - '0');
+                bottom = (sbyte)(digit - '0');
             }
             else
             {
-                bottom = (sbyte)(aAs - '7');
+                bottom = (sbyte)(digit - '7');
             }
             if ((sbyte)(top * 16 + bottom) != computed)
 
@@ -395,21 +393,17 @@ namespace GpsToolsNET
         /// <returns></returns>
         private short m_sentence_len()
         {
-            short ret;
-            short len1 = (short)(m_sentence_start % RING_GPS_BUFSZ);
-            short len2 = (short)(m_sentence_end % RING_GPS_BUFSZ);
+            short start = (short)(m_sentence_start % RING_GPS_BUFSZ);
+            short end = (short)(m_sentence_end % RING_GPS_BUFSZ);
 
-            if (len2 > len1)
+            if (end > start)
             {
 
-                ret = (short)(len2 - len1 - 2);
-                return ret;
+                return (short)(end - start - 2);
             }
             else
             {
-                ret = (short)(len2 - len1 + RING_GPS_BUFSZ - 2); 
-
-                return (ret);//minus crlf
+                return (short)(end - start + RING_GPS_BUFSZ - 2);//minus crlf
                 
             }
         }

@@ -12,7 +12,7 @@ namespace GpsToolsNET
         private int m_port_handle;
         private int m_baud_rate;
         private int m_port;
-        private gtString _m_strPrefix;
+        private gtString m_strPrefix;
         private int m_parity;
         private int m_stop_bits;
         private int m_byte_size;
@@ -146,15 +146,15 @@ namespace GpsToolsNET
 
             // During process shutdown the old prefix is neither released nor cleared, only
             // overwritten.
-            if (_m_strPrefix != null && !Environment.HasShutdownStarted)
+            if (m_strPrefix != null && !Environment.HasShutdownStarted)
             {
-                if (_m_strPrefix.ReleaseObject() == 0)
-                    _m_strPrefix.Dispose();
+                if (m_strPrefix.ReleaseObject() == 0)
+                    m_strPrefix.Dispose();
 
-                _m_strPrefix = null;
+                m_strPrefix = null;
             }
 
-            _m_strPrefix = strPrefix;
+            m_strPrefix = strPrefix;
         }
 
         public gtString GetPrefix()
@@ -162,7 +162,7 @@ namespace GpsToolsNET
             if (m_err_num != 0) m_clear_err();
             
             // The caller receives its own reference and must release it.
-            var result = _m_strPrefix;
+            var result = m_strPrefix;
             if (result != null) result.AddReference();
 
             return result;
@@ -525,7 +525,7 @@ namespace GpsToolsNET
             m_bIsOpened = false;
             m_cs = new gtCriticalSection();
 
-            _m_strPrefix = null;
+            m_strPrefix = null;
         }
 
         private unsafe void m_init_overlapped(OVERLAPPED* a)

@@ -92,7 +92,7 @@ namespace GpsToolsNET
 
             m_port = port;
             m_baud_rate = baud_rate;
-            string name = (_m_strPrefix != null ? _m_strPrefix.TString() : "COM") + port;
+            string name = (m_strPrefix != null ? m_strPrefix.TString() : "COM") + port;
             string error = null;
             m_cs.Lock();
             m_port_handle = gtGlobals.CreateCommXP(name);

@@ -410,18 +410,18 @@ namespace GpsToolsNET
         public unsafe void CopyToArray(sbyte *dest, int len)
         {
             int i;
-            int foo;
+            int count;
             
-            foo = m_pString.Length;
+            count = m_pString.Length;
             // At most len-1 characters are copied, leaving room for the terminator. dest must hold
             // len bytes; with len 0 the terminator is written one byte before dest.
-            if (foo >= len)
+            if (count >= len)
             {
-                foo = len - 1;
+                count = len - 1;
             }
-            *((dest + foo)) = 0;
+            *((dest + count)) = 0;
             i = 0;
-            if (i < foo)
+            if (i < count)
             {
                 do
                 {
@@ -433,7 +433,7 @@ namespace GpsToolsNET
                     *((dest + i)) = c;
 
                     i = i + 1;
-                } while (i < foo);
+                } while (i < count);
             }
         }
 
@@ -604,7 +604,7 @@ namespace GpsToolsNET
                 {
                     int len;
                     int max;
-                    short foolen;
+                    short target_len;
                     int i;
                     
                     // max is the last start index where target still fits. If target is longer
@@ -619,10 +619,10 @@ namespace GpsToolsNET
                         {
                             break;
                         }
-                        foolen = (short)target.m_pString.Length;
+                        target_len = (short)target.m_pString.Length;
                         // The search is case-insensitive and returns the first match at or after
                         // inx.
-                        if (System.String.Compare(m_pString, inx, target.m_pString, 0, foolen, true) == 0)
+                        if (System.String.Compare(m_pString, inx, target.m_pString, 0, target_len, true) == 0)
                         {
                             i = inx;
                             break;
