@@ -1279,7 +1279,7 @@ if (m_no_events) {
 } else {
 	gtFormSync fs = m_form_sync;
 	if (fs != null) {
-		// Post probably holds its own reference to msg, since the caller releases msg at once
+		// Post's list holds its own reference to msg, since the caller releases msg at once
 		// after this.
 		fs.Post (this, fs, msg);
 	}
