@@ -1,4 +1,3 @@
-
 namespace GpsToolsNET
 {
     public partial class Satellite

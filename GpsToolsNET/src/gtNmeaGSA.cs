@@ -1,4 +1,3 @@
-
 namespace GpsToolsNET
 {
     internal class gtNmeaGSA : gtObject
