@@ -188,7 +188,8 @@ namespace GpsTools.Tests
             using (new GpsReceiver(29))
             using (Process example = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" 29") { UseShellExecute = false, RedirectStandardError = true }))
             {
-                Assert.Equal("GpsFixForm: License key not valid", example.StandardError.ReadToEnd().Trim());
+                // Mono's X11 layer may warn about the machine's locale first; the example's line comes last.
+                Assert.Equal("GpsFixForm: License key not valid", example.StandardError.ReadToEnd().Trim().Split('\n').Last());
                 Assert.True(example.WaitForExit(20000));
                 Assert.Equal(1, example.ExitCode);
             }
